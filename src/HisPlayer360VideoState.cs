@@ -578,7 +578,7 @@ public class HisPlayer360VideoState : IPlayerState
 
         if (videoTeleportTarget != null)
         {
-            player.TeleportToPositionSystem(videoTeleportTarget, preserveViewOrientation: true);
+            player.TeleportToPositionSystem(videoTeleportTarget, faceDirection: true);
         }
         if (enterHoldBlackSeconds > 0f)
         {
@@ -627,7 +627,7 @@ public class HisPlayer360VideoState : IPlayerState
         // where it is.
         if (player != null && hasEntryRootPose)
         {
-            player.TeleportToPoseSystem(entryRootPosition, entryRootRotation, preserveViewOrientation: true);
+            player.TeleportToPoseSystem(entryRootPosition, entryRootRotation, faceDirection: true);
         }
 
         if (exitHoldBlackSeconds > 0f)

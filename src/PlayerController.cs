@@ -943,7 +943,7 @@ public class PlayerController : MonoBehaviour
     {
         if (HisPlayerCentralManager.Instance == null)
             return false;
-        return HisPlayerCentralManager.Instance.ActiveType != HisPlayerAPI.VideoType.None;
+        return HisPlayerCentralManager.Instance.ActiveType != ActiveVideoPlayer.None;
     }
 
     /// <summary>

@@ -1,0 +1,14 @@
+// Stand-in for TextMeshPro (TMPro): text components hold their string; nothing is drawn.
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+}

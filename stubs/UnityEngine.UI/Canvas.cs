@@ -1,0 +1,33 @@
+// Stand-in for Unity's UI module types in namespace UnityEngine (Canvas, CanvasGroup, RenderMode): plain data holders.
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+
+        public Camera worldCamera { get; set; }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        private float alphaValue = 1f;
+
+        /// <summary>Clamped to [0, 1].</summary>
+        public float alpha
+        {
+            get => alphaValue;
+            set => alphaValue = Mathf.Clamp01(value);
+        }
+
+        public bool interactable { get; set; } = true;
+
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}

@@ -1,0 +1,140 @@
+// Stand-in for UnityEngine.UI (uGUI): controls and graphics are plain data with listener lists; nothing is drawn.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    /// <summary>
+    /// value is kept in [minValue, maxValue]; setting value, or a bound that moves it, invokes
+    /// onValueChanged when it changes. SetValueWithoutNotify does not.
+    /// </summary>
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        private float minLimit;
+        private float maxLimit = 1f;
+        private float current;
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        public float minValue
+        {
+            get => minLimit;
+            set
+            {
+                minLimit = value;
+                Set(current, true);
+            }
+        }
+
+        public float maxValue
+        {
+            get => maxLimit;
+            set
+            {
+                maxLimit = value;
+                Set(current, true);
+            }
+        }
+
+        public virtual float value
+        {
+            get => current;
+            set => Set(value, true);
+        }
+
+        public virtual void SetValueWithoutNotify(float input)
+        {
+            Set(input, false);
+        }
+
+        private void Set(float input, bool notify)
+        {
+            float clamped = Mathf.Clamp(input, minLimit, maxLimit);
+            if (clamped == current)
+            {
+                return;
+            }
+
+            current = clamped;
+            if (notify)
+            {
+                onValueChanged.Invoke(current);
+            }
+        }
+    }
+
+    public abstract class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite { get; set; }
+
+        public bool preserveAspect { get; set; }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+    }
+
+    /// <summary>The normalized positions are plain values (0 = left/bottom, 1 = right/top); content is not moved.</summary>
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform viewport { get; set; }
+
+        public RectTransform content { get; set; }
+
+        public float horizontalNormalizedPosition { get; set; }
+
+        public float verticalNormalizedPosition { get; set; } = 1f;
+    }
+
+    public abstract class LayoutGroup : UIBehaviour
+    {
+    }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public static class LayoutRebuilder
+    {
+        /// <summary>No-op: the stand-in has no layout pass.</summary>
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+        }
+    }
+}
