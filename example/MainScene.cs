@@ -6,7 +6,9 @@ using HurricaneVR.Framework.Core.Grabbers;
 using HurricaneVR.Framework.Core.Player;
 using HurricaneVR.Framework.Core.UI;
 using HurricaneVR.Framework.Shared;
+using I2.Loc;
 using LightShaft.Scripts;
+using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -74,6 +76,10 @@ namespace Example
                 .Set("vrOtherGameObjects", new List<GameObject>());
 
             CreateIntroCanvas();
+            CreatePauseMenu();
+            CreateDebugOverlay();
+            CreateNetworkWarning();
+            CreateLanguageZone();
         }
 
         private Camera CreateWindowsRig()
@@ -214,6 +220,75 @@ namespace Example
                 });
 
             canvas.gameObject.AddComponent<IntroStateUIPointerListener>().Set("pointerActivator", pointerActivator);
+        }
+
+        private static void CreatePauseMenu()
+        {
+            RectTransform canvas = Canvas("PauseMenuCanvas", null);
+            RectTransform root = Panel("PauseMenu", canvas);
+            root.gameObject.SetActive(false);
+            Localized("PauseTitle", root, "PauseMenu/Title");
+            Localized("VolumeLabel", root, "PauseMenu/Volume");
+            Slider volume = Panel("VolumeSlider", root).gameObject.AddComponent<Slider>();
+            Localized("SensitivityLabel", root, "PauseMenu/MouseSensitivity");
+            Slider sensitivity = Panel("SensitivitySlider", root).gameObject.AddComponent<Slider>();
+            Button chinese = MakeButton("PauseChineseButton", root, "中文");
+            Button english = MakeButton("PauseEnglishButton", root, "English");
+            Button resume = MakeButton("ResumeButton", root, "");
+            resume.transform.GetChild(0).gameObject.AddComponent<Localize>().mTerm = "PauseMenu/Resume";
+            Button quit = MakeButton("QuitButton", root, "");
+            quit.transform.GetChild(0).gameObject.AddComponent<Localize>().mTerm = "PauseMenu/Quit";
+
+            var menu = canvas.gameObject.AddComponent<WindowPauseMenuListener>();
+            menu.chineseButton = chinese;
+            menu.englishButton = english;
+            menu.Set("pauseMenuRoot", root.gameObject)
+                .Set("resumeButton", resume)
+                .Set("quitButton", quit)
+                .Set("masterVolumeSlider", volume)
+                .Set("mouseSensitivitySlider", sensitivity);
+        }
+
+        private static void CreateDebugOverlay()
+        {
+            RectTransform canvas = Canvas("DebugCanvas", null);
+            var fps = Panel("FpsText", canvas).gameObject.AddComponent<TextMeshProUGUI>();
+            new GameObject("DebugFrameRate").AddComponent<DebugFrameRateController>().Set("debugFpsText", fps);
+        }
+
+        private static void CreateNetworkWarning()
+        {
+            RectTransform canvas = Canvas("NetworkWarningCanvas", null);
+            Text warning = Localized("NetworkWarning", canvas, "Network/Lost");
+            warning.gameObject.SetActive(false);
+            canvas.gameObject.AddComponent<NetworkWarningCanvasListener>().Set("warningRoot", warning.gameObject);
+        }
+
+        /// <summary>
+        /// A trigger zone that asks for a language again, with a kiosk of language buttons in it.
+        /// </summary>
+        private static void CreateLanguageZone()
+        {
+            var zone = new GameObject("LanguageZone");
+            zone.transform.position = new Vector3(0f, 0f, 8f);
+            var box = zone.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.center = new Vector3(0f, 1f, 0f);
+            box.size = new Vector3(3f, 2f, 3f);
+            zone.AddComponent<LanguageSelectionTrigger>();
+
+            RectTransform kiosk = Canvas("LanguageKiosk", zone.transform);
+            Localized("KioskTitle", kiosk, "LanguageKiosk/Title");
+            var listener = kiosk.gameObject.AddComponent<IntroStateUIListener>();
+            listener.chineseButton = MakeButton("KioskChineseButton", kiosk, "中文");
+            listener.englishButton = MakeButton("KioskEnglishButton", kiosk, "English");
+        }
+
+        private static Text Localized(string name, Transform parent, string term)
+        {
+            Text label = Label(name, parent, "");
+            label.gameObject.AddComponent<Localize>().mTerm = term;
+            return label;
         }
 
         private static RectTransform Canvas(string name, Transform parent)

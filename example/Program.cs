@@ -44,11 +44,29 @@ namespace Example
                 case "wait" when arg != null && TryNumber(arg, out float seconds):
                     Engine.Run(seconds);
                     return true;
-                case "press" when arg != null:
+                case "press" when words.Length == 2:
                     scene.WindowsInput.QueueButton(arg);
+                    return true;
+                case "press" when words.Length == 3 && (words[2] == "down" || words[2] == "up"):
+                    scene.WindowsInput.SetButton(arg, words[2] == "down");
+                    return true;
+                case "move" when words.Length == 3 && TryVector(words, out Vector2 move):
+                    scene.WindowsInput.SetValue("Move", move);
+                    return true;
+                case "look" when words.Length == 3 && TryVector(words, out Vector2 look):
+                    scene.WindowsInput.SetValue("Look", look);
                     return true;
                 case "click" when arg != null:
                     Click(arg);
+                    return true;
+                case "slider" when words.Length == 3 && TryNumber(words[2], out float value):
+                    SetSlider(arg, value);
+                    return true;
+                case "goto" when arg != null:
+                    GoTo(scene, arg);
+                    return true;
+                case "network" when arg == "down" || arg == "up":
+                    Engine.InternetReachable = arg == "up";
                     return true;
                 case "screen":
                     Screen.Print();
@@ -68,6 +86,39 @@ namespace Example
             }
 
             button.onClick.Invoke();
+        }
+
+        private static void SetSlider(string name, float value)
+        {
+            Slider slider = GameObject.Find(name)?.GetComponent<Slider>();
+            if (slider == null || !slider.isActiveAndEnabled || !slider.interactable)
+            {
+                Console.WriteLine($"No active, interactable slider named {name}.");
+                return;
+            }
+
+            slider.value = value;
+        }
+
+        /// <summary>Puts the active player rig at the named object; triggers fire on the next frame.</summary>
+        private static void GoTo(MainScene scene, string name)
+        {
+            GameObject target = GameObject.Find(name);
+            if (target == null)
+            {
+                Console.WriteLine($"No active object named {name}.");
+                return;
+            }
+
+            GameObject rig = scene.WindowsRig.activeInHierarchy ? scene.WindowsRig : scene.VRRig;
+            rig.transform.position = target.transform.position;
+        }
+
+        private static bool TryVector(string[] words, out Vector2 value)
+        {
+            bool ok = TryNumber(words[1], out float x) & TryNumber(words[2], out float y);
+            value = new Vector2(x, y);
+            return ok;
         }
 
         private static bool TryNumber(string text, out float value)

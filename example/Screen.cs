@@ -6,13 +6,31 @@ using UnityEngine.UI;
 namespace Example
 {
     /// <summary>
-    /// The renderer's stand-in: prints every active object under an active root Canvas with its text,
-    /// sprite or slider value, indented by depth.
+    /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
+    /// clips playing, then every active object under an active root Canvas with its text, sprite or
+    /// slider value, indented by depth.
     /// </summary>
     public static class Screen
     {
         public static void Print()
         {
+            Camera camera = Camera.main;
+            if (camera != null)
+            {
+                Vector3 p = camera.transform.position;
+                Vector3 e = camera.transform.eulerAngles;
+                Console.WriteLine(FormattableString.Invariant(
+                    $"View: camera at ({p.x:0.00}, {p.y:0.00}, {p.z:0.00}), yaw {e.y:0}, pitch {Mathf.DeltaAngle(0f, e.x):0}"));
+            }
+
+            foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+            {
+                if (source.isPlaying)
+                {
+                    Console.WriteLine($"Audio: {source.clip.name} on {source.name}");
+                }
+            }
+
             foreach (Canvas canvas in UnityEngine.Object.FindObjectsOfType<Canvas>())
             {
                 if (canvas.transform.parent == null || canvas.transform.parent.GetComponentInParent<Canvas>() == null)

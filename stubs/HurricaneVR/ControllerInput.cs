@@ -31,7 +31,7 @@ namespace HurricaneVR.Framework.ControllerInput
         public HVRButtonState SecondaryButtonState;
         public HVRButtonState MenuButtonState;
 
-        private readonly bool[] down = new bool[ButtonCount];
+        private readonly bool[] held = new bool[ButtonCount];
         private readonly bool[] pressedSinceLastFrame = new bool[ButtonCount];
         private readonly bool[] releasedSinceLastFrame = new bool[ButtonCount];
 
@@ -48,16 +48,16 @@ namespace HurricaneVR.Framework.ControllerInput
         public void SetButton(HVRButtons button, bool down)
         {
             int i = (int)button;
-            if (down && !this.down[i])
+            if (down && !held[i])
             {
                 pressedSinceLastFrame[i] = true;
             }
-            else if (!down && this.down[i])
+            else if (!down && held[i])
             {
                 releasedSinceLastFrame[i] = true;
             }
 
-            this.down[i] = down;
+            held[i] = down;
         }
 
         protected virtual void Awake()
@@ -99,7 +99,7 @@ namespace HurricaneVR.Framework.ControllerInput
         private HVRButtonState NextState(HVRButtons button, HVRButtonState previous)
         {
             int i = (int)button;
-            bool active = down[i];
+            bool active = held[i];
             // A tap (down and up since the last frame) shows as down for one frame, and a quick re-press as up
             // for one frame, so no edge is lost.
             if (!previous.Active && pressedSinceLastFrame[i])

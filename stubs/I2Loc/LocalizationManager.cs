@@ -21,6 +21,9 @@ namespace I2.Loc
         private static Dictionary<string, string[]> terms;
         private static string currentLanguage;
 
+        /// <summary>Raised when the language is set; Localize components re-apply their term.</summary>
+        public static event Action OnLocalizeEvent;
+
         static LocalizationManager()
         {
             Engine.Resetting += () => currentLanguage = null;
@@ -43,6 +46,7 @@ namespace I2.Loc
                 if (index >= 0)
                 {
                     currentLanguage = languages[index];
+                    OnLocalizeEvent?.Invoke();
                 }
             }
         }

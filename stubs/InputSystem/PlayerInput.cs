@@ -59,9 +59,17 @@ namespace UnityEngine.InputSystem
         /// </summary>
         public void QueueButton(string action)
         {
-            List<object> values = Queue(action);
-            values.Add(1f);
-            values.Add(0f);
+            SetButton(action, true);
+            SetButton(action, false);
+        }
+
+        /// <summary>
+        /// Host: only the press (down) or only the release (up) is sent, in the next free frame of
+        /// that action, so a button can be held across frames.
+        /// </summary>
+        public void SetButton(string action, bool down)
+        {
+            Queue(action).Add(down ? 1f : 0f);
         }
 
         /// <summary>

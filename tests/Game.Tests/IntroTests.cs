@@ -1,18 +1,12 @@
 using ELSALIA.Platform;
 using I2.Loc;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
     public class IntroTests
     {
-        private static void Click(string name)
-        {
-            GameObject.Find(name).GetComponent<Button>().onClick.Invoke();
-        }
-
         [Fact]
         public void IntroGoesFromCreditThroughLanguageToNormalPlay()
         {
@@ -26,7 +20,7 @@ namespace Game.Tests
             Assert.False(Play.Shown("CreditPanel"));
             Assert.True(Play.Shown("LanguagePanel"));
 
-            Click("EnglishButton");
+            Play.Click("EnglishButton");
             Assert.Equal("English", LocalizationManager.CurrentLanguage);
             Assert.Equal(1, languageEvents);
             Assert.True(Play.Shown("IntroText_English"));
@@ -47,7 +41,7 @@ namespace Game.Tests
         {
             var scene = Play.Scene();
             Play.Seconds(2.2f);
-            Click("ChineseButton");
+            Play.Click("ChineseButton");
             Assert.True(Play.Shown("IntroText_Chinese"));
 
             scene.WindowsInput.QueueButton("Interact");

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Reflection;
 using Example;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -35,6 +36,26 @@ namespace Game.Tests
             {
                 Engine.Step();
             }
+        }
+
+        /// <summary>Plays the intro through to NormalState, choosing English.</summary>
+        public static MainScene SceneInNormalPlay()
+        {
+            MainScene scene = Scene();
+            Seconds(2.1f);
+            Click("EnglishButton");
+            Seconds(1.1f);
+            scene.WindowsInput.QueueButton("Interact");
+            Frames(2);
+            Assert.IsType<NormalState>(scene.Player.CurrentState);
+            return scene;
+        }
+
+        public static void Click(string name)
+        {
+            Button button = GameObject.Find(name).GetComponent<Button>();
+            Assert.True(button.isActiveAndEnabled && button.interactable, name + " is not clickable");
+            button.onClick.Invoke();
         }
 
         public static bool Shown(string name)
