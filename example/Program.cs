@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using HurricaneVR.Framework.ControllerInput;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -65,6 +66,9 @@ namespace Example
                 case "goto" when arg != null:
                     GoTo(scene, arg);
                     return true;
+                case "vr" when words.Length == 4 && TryVRButton(scene, words, out HVRController hand, out HVRButtons button):
+                    hand.SetButton(button, words[3] == "down");
+                    return true;
                 case "network" when arg == "down" || arg == "up":
                     Engine.InternetReachable = arg == "up";
                     return true;
@@ -112,6 +116,14 @@ namespace Example
 
             GameObject rig = scene.WindowsRig.activeInHierarchy ? scene.WindowsRig : scene.VRRig;
             rig.transform.position = target.transform.position;
+        }
+
+        /// <summary>Reads "vr left|right grip|trigger|secondary|menu down|up".</summary>
+        private static bool TryVRButton(MainScene scene, string[] words, out HVRController hand, out HVRButtons button)
+        {
+            hand = words[1] == "left" ? scene.LeftController : words[1] == "right" ? scene.RightController : null;
+            bool known = Enum.TryParse(words[2], true, out button) && button != HVRButtons.Primary;
+            return hand != null && known && (words[3] == "down" || words[3] == "up");
         }
 
         private static bool TryVector(string[] words, out Vector2 value)

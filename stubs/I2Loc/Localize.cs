@@ -10,16 +10,6 @@ namespace I2.Loc
     {
         public string mTerm;
 
-        public string Term
-        {
-            get => mTerm;
-            set
-            {
-                mTerm = value;
-                OnLocalize();
-            }
-        }
-
         private void OnEnable()
         {
             LocalizationManager.OnLocalizeEvent += OnLocalize;

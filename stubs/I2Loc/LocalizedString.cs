@@ -14,12 +14,6 @@ namespace I2.Loc
             return s.ToString();
         }
 
-        /// <summary>A LocalizedString whose term is the given string.</summary>
-        public static implicit operator LocalizedString(string term)
-        {
-            return new LocalizedString { mTerm = term };
-        }
-
         public override string ToString()
         {
             return LocalizationManager.GetTranslation(mTerm);

@@ -23,59 +23,26 @@ namespace UnityEngine.InputSystem
             new Vector2Control(() => new Vector2(Screen.width / 2f, Screen.height / 2f));
     }
 
-    /// <summary>
-    /// Host: Click() presses the left button in the next frame (wasPressedThisFrame true for that
-    /// frame) and releases it in the frame after; clicks made meanwhile follow one per press/release.
-    /// </summary>
+    /// <summary>The one mouse; the host types no mouse clicks, so its left button stays up.</summary>
     public class Mouse : Pointer
     {
-        private int pendingClicks;
-
-        static Mouse()
-        {
-            Engine.InputPhase += () => current.Tick();
-            Engine.Resetting += () => current = new Mouse();
-        }
-
-        public static Mouse current { get; private set; } = new Mouse();
+        public static Mouse current { get; } = new Mouse();
 
         public ButtonControl leftButton { get; } = new ButtonControl();
-
-        public void Click()
-        {
-            pendingClicks++;
-        }
-
-        private void Tick()
-        {
-            if (leftButton.pressed)
-            {
-                leftButton.pressed = false;
-                leftButton.wasPressedThisFrame = false;
-            }
-            else if (pendingClicks > 0)
-            {
-                pendingClicks--;
-                leftButton.pressed = true;
-                leftButton.wasPressedThisFrame = true;
-            }
-        }
     }
 
     public class ButtonControl : InputControl<float>
     {
-        internal bool pressed;
-
         internal ButtonControl()
         {
         }
 
         /// <summary>True in the frame the button went down.</summary>
-        public bool wasPressedThisFrame { get; internal set; }
+        public bool wasPressedThisFrame => false;
 
         public override float ReadValue()
         {
-            return pressed ? 1f : 0f;
+            return 0f;
         }
     }
 

@@ -107,8 +107,6 @@ namespace UnityEngine.UI
     {
         public RectTransform viewport { get; set; }
 
-        public RectTransform content { get; set; }
-
         public float horizontalNormalizedPosition { get; set; }
 
         public float verticalNormalizedPosition { get; set; } = 1f;

@@ -11,7 +11,6 @@ namespace UnityEngine.Video
         FitInside
     }
 
-    /// <summary>Play, Pause and Stop only set isPlaying.</summary>
     public sealed class VideoPlayer : Behaviour
     {
         public VideoRenderMode renderMode { get; set; }
@@ -19,24 +18,5 @@ namespace UnityEngine.Video
         public VideoAspectRatio aspectRatio { get; set; }
 
         public Camera targetCamera { get; set; }
-
-        public string url { get; set; }
-
-        public bool isPlaying { get; private set; }
-
-        public void Play()
-        {
-            isPlaying = true;
-        }
-
-        public void Pause()
-        {
-            isPlaying = false;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
-        }
     }
 }

@@ -28,8 +28,6 @@ namespace UnityEngine
 
         public bool mute { get; set; }
 
-        public bool playOnAwake { get; set; }
-
         public float volume { get; set; } = 1f;
 
         public float pitch { get; set; } = 1f;
@@ -58,19 +56,6 @@ namespace UnityEngine
             isPlaying = false;
             time = 0f;
             Playing.Remove(this);
-        }
-
-        public void Pause()
-        {
-            isPlaying = false;
-        }
-
-        public void UnPause()
-        {
-            if (clip != null && Playing.Contains(this))
-            {
-                isPlaying = true;
-            }
         }
 
         /// <summary>Advances every playing source; a clip that runs out stops unless it loops.</summary>

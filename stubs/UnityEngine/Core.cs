@@ -20,10 +20,6 @@ namespace UnityEngine
 
         public static float unscaledTime => time;
 
-        public static float realtimeSinceStartup => time;
-
-        public static float smoothDeltaTime => deltaTime;
-
         /// <summary>The step the next frame will take: 1 / Application.targetFrameRate, or 1/60.</summary>
         internal static float NextDeltaTime =>
             Application.targetFrameRate > 0 ? 1f / Application.targetFrameRate : 1f / 60f;
@@ -47,14 +43,12 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -104,8 +98,7 @@ namespace UnityEngine
     public enum CursorLockMode
     {
         None,
-        Locked,
-        Confined
+        Locked
     }
 
     public static class Cursor
@@ -164,10 +157,6 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
         private static void Write(object message, LogType type)
         {
             string text = message?.ToString() ?? "Null";
@@ -186,11 +175,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random generator = new System.Random();
-
-        public static void InitState(int seed)
-        {
-            generator = new System.Random(seed);
-        }
 
         public static float value => (float)generator.NextDouble();
 
@@ -214,8 +198,6 @@ namespace UnityEngine
                 return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
             }
         }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
     }
 
     public sealed class RenderSettings : Object
@@ -225,21 +207,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)CreateInstance(typeof(T));
-        }
-
-        /// <summary>Creates the asset and sends it Awake and OnEnable, as Unity does.</summary>
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            so.name = "";
-            Send(so, "Awake");
-            Send(so, "OnEnable");
-            return so;
-        }
-
         internal override void DestroyNow()
         {
             if (!destroyed)
@@ -277,12 +244,6 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset(string text)
-        {
-            this.text = text;
-        }
-
-        public string text { get; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -313,12 +274,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
         }
     }
 
@@ -378,17 +333,6 @@ namespace UnityEngine
         }
     }
 
-    public class SpaceAttribute : PropertyAttribute
-    {
-        public SpaceAttribute()
-        {
-        }
-
-        public SpaceAttribute(float height)
-        {
-        }
-    }
-
     public sealed class MinAttribute : PropertyAttribute
     {
         public readonly float min;
@@ -408,17 +352,6 @@ namespace UnityEngine
         {
             this.min = min;
             this.max = max;
-        }
-    }
-
-    public class TextAreaAttribute : PropertyAttribute
-    {
-        public TextAreaAttribute()
-        {
-        }
-
-        public TextAreaAttribute(int minLines, int maxLines)
-        {
         }
     }
 }

@@ -83,14 +83,6 @@ namespace UnityEngine
             Engine.PendingDestroy.Add(obj);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (!IsNull(obj))
-            {
-                obj.DestroyNow();
-            }
-        }
-
         /// <summary>There is one scene and it never unloads, so nothing else is needed.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
@@ -124,7 +116,7 @@ namespace UnityEngine
 
                 foreach (Component c in go.components)
                 {
-                    if (c is T t && !(c is Behaviour b && !b.enabled))
+                    if (c is T t)
                     {
                         result.Add(t);
                     }
@@ -132,19 +124,6 @@ namespace UnityEngine
             }
 
             return result.ToArray();
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Instantiate(original, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T clone = Instantiate(original, null);
-            Transform t = clone is GameObject go ? go.transform : ((Component)(Object)clone).transform;
-            t.SetPositionAndRotation(position, rotation);
-            return clone;
         }
 
         /// <summary>

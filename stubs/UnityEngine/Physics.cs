@@ -25,8 +25,7 @@ namespace UnityEngine
     {
         Force,
         Acceleration,
-        Impulse,
-        VelocityChange
+        Impulse
     }
 
     public struct RaycastHit
@@ -38,10 +37,6 @@ namespace UnityEngine
         public Vector3 normal { get; internal set; }
 
         public float distance { get; internal set; }
-
-        public Transform transform => collider != null ? collider.transform : null;
-
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public abstract class Collider : Component
@@ -274,12 +269,6 @@ namespace UnityEngine
 
         public float radius { get; set; } = 0.5f;
 
-        public float skinWidth { get; set; } = 0.08f;
-
-        public float stepOffset { get; set; } = 0.3f;
-
-        public float slopeLimit { get; set; } = 45f;
-
         public bool isGrounded { get; private set; }
 
         public Vector3 velocity { get; private set; }
@@ -355,12 +344,6 @@ namespace UnityEngine
             velocity = (transform.position - start) / Mathf.Max(Time.deltaTime, 1e-6f);
             return flags;
         }
-
-        public bool SimpleMove(Vector3 speed)
-        {
-            Move((speed + Physics.gravity) * Time.deltaTime);
-            return isGrounded;
-        }
     }
 
     public class Rigidbody : Component
@@ -381,28 +364,9 @@ namespace UnityEngine
 
         public Vector3 angularVelocity { get; set; }
 
-        public Vector3 position
-        {
-            get => transform.position;
-            set => transform.position = value;
-        }
-
-        public Quaternion rotation
-        {
-            get => transform.rotation;
-            set => transform.rotation = value;
-        }
-
         public bool IsSleeping()
         {
             return restFrames > 30;
-        }
-
-        public void Sleep()
-        {
-            velocity = Vector3.zero;
-            angularVelocity = Vector3.zero;
-            restFrames = 31;
         }
 
         public void WakeUp()
@@ -420,16 +384,6 @@ namespace UnityEngine
         {
             WakeUp();
             angularVelocity += Scaled(torque, mode);
-        }
-
-        public void MovePosition(Vector3 p)
-        {
-            transform.position = p;
-        }
-
-        public void MoveRotation(Quaternion r)
-        {
-            transform.rotation = r;
         }
 
         private Vector3 Scaled(Vector3 v, ForceMode mode)
@@ -519,7 +473,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
 
         private static readonly HashSet<(Collider, Collider)> TouchingPairs = new HashSet<(Collider, Collider)>();
 
@@ -548,13 +501,6 @@ namespace UnityEngine
             }
 
             return hit;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo,
-            float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,

@@ -8,10 +8,6 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
 
-        public float nearClipPlane { get; set; } = 0.3f;
-
-        public float farClipPlane { get; set; } = 1000f;
-
         public int cullingMask { get; set; } = -1;
 
         public int pixelWidth => Screen.width;
@@ -45,11 +41,6 @@ namespace UnityEngine
             return new Ray(transform.position, transform.rotation * local);
         }
 
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            return ViewportPointToRay(new Vector3(position.x / pixelWidth, position.y / pixelHeight, 0f));
-        }
-
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
@@ -70,40 +61,8 @@ namespace UnityEngine
         }
     }
 
-    public class Shader : Object
-    {
-        public static Shader Find(string name)
-        {
-            return new Shader { name = name };
-        }
-    }
-
     public class Material : Object
     {
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-        }
-
-        public Material(Material source)
-        {
-            shader = source.shader;
-            color = source.color;
-            mainTexture = source.mainTexture;
-            name = source.name;
-        }
-
-        /// <summary>A blank material with a name (the host's placeholder art).</summary>
-        public Material(string name)
-        {
-            this.name = name;
-        }
-
-        public Shader shader { get; set; }
-
-        public Color color { get; set; } = Color.white;
-
-        public Texture mainTexture { get; set; }
     }
 
     public abstract class Texture : Object
@@ -116,15 +75,6 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
-    }
-
-    public sealed class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
@@ -147,43 +97,17 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        private Material[] materials = new Material[1];
-
         public bool enabled { get; set; } = true;
-
-        public Material material
-        {
-            get => materials[0];
-            set => materials[0] = value;
-        }
-
-        public Material sharedMaterial
-        {
-            get => materials[0];
-            set => materials[0] = value;
-        }
-    }
-
-    public class MeshRenderer : Renderer
-    {
     }
 
     public sealed class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
-
         public Color color { get; set; } = Color.white;
     }
 
     public sealed class LineRenderer : Renderer
     {
         private readonly List<Vector3> positions = new List<Vector3>();
-
-        public bool useWorldSpace { get; set; } = true;
-
-        public float startWidth { get; set; } = 1f;
-
-        public float endWidth { get; set; } = 1f;
 
         public int positionCount
         {
@@ -203,11 +127,6 @@ namespace UnityEngine
         {
             positions[index] = position;
         }
-
-        public Vector3 GetPosition(int index)
-        {
-            return positions[index];
-        }
     }
 
     /// <summary>Editor drawing: nothing is drawn, the calls are accepted.</summary>
@@ -222,10 +141,6 @@ namespace UnityEngine
         }
 
         public static void DrawWireSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawLine(Vector3 from, Vector3 to)
         {
         }
     }

@@ -1,4 +1,6 @@
 using ELSALIA.Platform;
+using HurricaneVR.Framework.ControllerInput;
+using HurricaneVR.Framework.Core.UI;
 using I2.Loc;
 using UnityEngine;
 using Xunit;
@@ -34,6 +36,23 @@ namespace Game.Tests
             Assert.False(Play.Shown("IntroUI"));
             Assert.True(scene.WindowsRig.GetComponent<WindowsPlayerController>().movementEnabled);
             Assert.True(scene.Player.GetComponent<AudioSource>().isPlaying);
+        }
+
+        [Fact]
+        public void IntroOnVRShowsHandPointersAndATriggerPressCompletesIt()
+        {
+            var scene = Play.Scene(vr: true);
+            Play.Seconds(2.2f);
+            var pointers = scene.VRRig.GetComponentsInChildren<HVRUIPointer>(true);
+            Assert.All(pointers, p => Assert.True(p.enabled));
+
+            Play.Click("EnglishButton");
+            Play.Seconds(1.1f);
+            scene.RightController.SetButton(HVRButtons.Trigger, true);
+            Play.Frames(1);
+
+            Assert.IsType<NormalState>(scene.Player.CurrentState);
+            Assert.All(pointers, p => Assert.False(p.enabled));
         }
 
         [Fact]

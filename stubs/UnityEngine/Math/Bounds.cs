@@ -15,25 +15,6 @@ namespace UnityEngine
             _extents = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get { return _center; }
-            set { _center = value; }
-        }
-
-        public Vector3 size
-        {
-            get { return _extents * 2f; }
-            set { _extents = value * 0.5f; }
-        }
-
-        /// <summary>Half the size.</summary>
-        public Vector3 extents
-        {
-            get { return _extents; }
-            set { _extents = value; }
-        }
-
         public Vector3 min
         {
             get { return _center - _extents; }
@@ -46,15 +27,6 @@ namespace UnityEngine
             set { SetMinMax(min, value); }
         }
 
-        /// <summary>True when the point is inside or on the box.</summary>
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y
-                && point.z >= lo.z && point.z <= hi.z;
-        }
-
         /// <summary>True when the boxes overlap or touch.</summary>
         public bool Intersects(Bounds bounds)
         {
@@ -63,49 +35,16 @@ namespace UnityEngine
                 && aLo.z <= bHi.z && aHi.z >= bLo.z;
         }
 
-        /// <summary>The point of the box nearest to the given point (the point itself when inside).</summary>
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return new Vector3(
-                Mathf.Clamp(point.x, lo.x, hi.x),
-                Mathf.Clamp(point.y, lo.y, hi.y),
-                Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        /// <summary>Squared distance from the point to the box (0 when inside).</summary>
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
         /// <summary>Grows the box to include the point.</summary>
         public void Encapsulate(Vector3 point)
         {
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         }
 
-        /// <summary>Grows the box to include the other box.</summary>
-        public void Encapsulate(Bounds bounds)
-        {
-            SetMinMax(Vector3.Min(min, bounds.min), Vector3.Max(max, bounds.max));
-        }
-
         private void SetMinMax(Vector3 lo, Vector3 hi)
         {
             _extents = (hi - lo) * 0.5f;
             _center = lo + _extents;
-        }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs)
-        {
-            return lhs._center == rhs._center && lhs._extents == rhs._extents;
-        }
-
-        public static bool operator !=(Bounds lhs, Bounds rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public bool Equals(Bounds other)

@@ -177,45 +177,6 @@ namespace UnityEngine
                 a.w + (b.w - a.w) * t).normalized;
         }
 
-        /// <summary>Constant-speed blend along the shorter arc; t is clamped.</summary>
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            double d = Dot(a, b);
-            if (d < 0)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-                d = -d;
-            }
-
-            if (d > 0.9995)
-            {
-                return Lerp(a, b, t);
-            }
-
-            double theta = Math.Acos(Math.Min(d, 1.0));
-            double sin = Math.Sin(theta);
-            double wa = Math.Sin((1 - t) * theta) / sin;
-            double wb = Math.Sin(t * theta) / sin;
-            return new Quaternion(
-                (float)(a.x * wa + b.x * wb),
-                (float)(a.y * wa + b.y * wb),
-                (float)(a.z * wa + b.z * wb),
-                (float)(a.w * wa + b.w * wb)).normalized;
-        }
-
-        /// <summary>Turns from toward to by at most maxDegreesDelta.</summary>
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-
-            return Slerp(from, to, Math.Min(1f, maxDegreesDelta / angle));
-        }
-
         /// <summary>The rotation rhs followed by lhs.</summary>
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
         {
@@ -236,17 +197,6 @@ namespace UnityEngine
                 point.x + rotation.w * tx + rotation.y * tz - rotation.z * ty,
                 point.y + rotation.w * ty + rotation.z * tx - rotation.x * tz,
                 point.z + rotation.w * tz + rotation.x * ty - rotation.y * tx);
-        }
-
-        /// <summary>Equal when the rotations are nearly the same (dot product above 1 - 1e-6).</summary>
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1f - 1e-6f;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public bool Equals(Quaternion other)
