@@ -13,9 +13,9 @@ namespace Game.Tests
 
         private static float Yaw(Example.MainScene scene) => scene.WindowsRig.transform.eulerAngles.y;
 
-        private static void Look(Example.MainScene scene, float x)
+        private static void Look(Example.MainScene scene, float x, float y = 0f)
         {
-            scene.WindowsInput.SetValue("Look", new Vector2(x, 0f));
+            scene.WindowsInput.SetValue("Look", new Vector2(x, y));
             Play.Frames(1);
             scene.WindowsInput.SetValue("Look", Vector2.zero);
             Play.Frames(1);
@@ -40,10 +40,7 @@ namespace Game.Tests
             Assert.InRange(ran, 4.5f, 6.1f);
             Assert.InRange(RigPosition(scene).y, -0.05f, 0.05f);
 
-            scene.WindowsInput.SetValue("Look", new Vector2(10f, -5f));
-            Play.Frames(1);
-            scene.WindowsInput.SetValue("Look", Vector2.zero);
-            Play.Frames(1);
+            Look(scene, 10f, -5f);
             Assert.Equal(10f, Yaw(scene), 2);
             Assert.Equal(5f, scene.WindowsRig.transform.Find("PlayerCameraRoot").localEulerAngles.x, 2);
         }
