@@ -98,7 +98,10 @@ namespace Example
             cameraObject.transform.SetParent(cameraRoot.transform, false);
             var camera = cameraObject.AddComponent<Camera>();
 
-            controller.Set("playerCamera", camera);
+            // The camera is a child of the Cinemachine target, so it always follows its pitch; the
+            // fallback for cameras that do not follow the target would pitch it twice.
+            controller.Set("playerCamera", camera)
+                .Set("applyDirectPitchToMainCameraWhenMovementDisabled", false);
             controller.CinemachineCameraTarget = cameraRoot;
             return camera;
         }
