@@ -314,8 +314,6 @@ namespace UnityEngine
                     return Time.time >= resumeAt;
                 case Coroutine other:
                     return other.done;
-                case CustomYieldInstruction custom:
-                    return !custom.keepWaiting;
                 default:
                     return Time.frameCount > yieldedFrame;
             }
