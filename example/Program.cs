@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.Reflection;
+using ELSALIA.Platform;
 using HurricaneVR.Framework.ControllerInput;
 using UnityEngine;
 using UnityEngine.UI;
@@ -66,6 +68,12 @@ namespace Example
                 case "goto" when arg != null:
                     GoTo(scene, arg);
                     return true;
+                case "face" when arg != null:
+                    Face(scene, arg);
+                    return true;
+                case "call" when words.Length == 3 && words[2].Split('.').Length == 2:
+                    Call(arg, words[2]);
+                    return true;
                 case "vr" when words.Length == 4 && TryVRButton(scene, words, out HVRController hand, out HVRButtons button):
                     hand.SetButton(button, words[3] == "down");
                     return true;
@@ -116,6 +124,48 @@ namespace Example
 
             GameObject rig = scene.WindowsRig.activeInHierarchy ? scene.WindowsRig : scene.VRRig;
             rig.transform.position = target.transform.position;
+        }
+
+        /// <summary>Turns the active view toward the named object: the Windows look, or the VR head.</summary>
+        private static void Face(MainScene scene, string name)
+        {
+            GameObject target = GameObject.Find(name);
+            Camera camera = scene.Platform.ActiveCamera;
+            if (target == null || camera == null)
+            {
+                Console.WriteLine($"No active object named {name}, or no active camera.");
+                return;
+            }
+
+            Quaternion look = Quaternion.LookRotation(target.transform.position - camera.transform.position);
+            if (scene.WindowsRig.activeInHierarchy)
+            {
+                scene.WindowsRig.GetComponent<WindowsPlayerController>().ApplyLookRotation(look);
+            }
+            else
+            {
+                camera.transform.rotation = look;
+            }
+        }
+
+        /// <summary>
+        /// Calls a method without arguments of a component on the named object ("Component.Method"),
+        /// as a UnityEvent or a ContextMenu item set in the Inspector does.
+        /// </summary>
+        private static void Call(string name, string target)
+        {
+            string[] parts = target.Split('.');
+            Component component = Array.Find(GameObject.Find(name)?.GetComponents<Component>() ?? new Component[0],
+                c => c.GetType().Name == parts[0]);
+            MethodInfo method = component?.GetType().GetMethod(parts[1],
+                BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            if (method == null)
+            {
+                Console.WriteLine($"No method {target} on an active object named {name}.");
+                return;
+            }
+
+            method.Invoke(component, null);
         }
 
         /// <summary>Reads "vr left|right grip|trigger|secondary|menu down|up".</summary>

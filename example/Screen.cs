@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,9 +7,9 @@ using UnityEngine.UI;
 namespace Example
 {
     /// <summary>
-    /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
-    /// clips playing, then every active object under an active root Canvas with its text, sprite or
-    /// slider value, indented by depth.
+    /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the
+    /// enabled renderers, the audio clips playing, then every active object under an active root
+    /// Canvas with its text, sprite or slider value, indented by depth.
     /// </summary>
     public static class Screen
     {
@@ -21,6 +22,20 @@ namespace Example
                 Vector3 e = camera.transform.eulerAngles;
                 Console.WriteLine(FormattableString.Invariant(
                     $"View: camera at ({p.x:0.00}, {p.y:0.00}, {p.z:0.00}), yaw {e.y:0}, pitch {Mathf.DeltaAngle(0f, e.x):0}"));
+            }
+
+            var drawn = new List<string>();
+            foreach (Renderer renderer in UnityEngine.Object.FindObjectsOfType<Renderer>())
+            {
+                if (renderer.enabled)
+                {
+                    drawn.Add(renderer.name);
+                }
+            }
+
+            if (drawn.Count > 0)
+            {
+                Console.WriteLine("Drawn: " + string.Join(", ", drawn));
             }
 
             foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
