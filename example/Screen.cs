@@ -7,8 +7,9 @@ namespace Example
 {
     /// <summary>
     /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
-    /// clips playing, then every active object under an active root Canvas with its text, sprite or
-    /// slider value, indented by depth.
+    /// clips playing, each visible renderer in the world (where it stands, its sprite colour), then
+    /// every active object under an active root Canvas with its text, sprite or slider value,
+    /// indented by depth.
     /// </summary>
     public static class Screen
     {
@@ -28,6 +29,17 @@ namespace Example
                 if (source.isPlaying)
                 {
                     Console.WriteLine($"Audio: {source.clip.name} on {source.name}");
+                }
+            }
+
+            foreach (Renderer renderer in UnityEngine.Object.FindObjectsOfType<Renderer>())
+            {
+                if (renderer.enabled && !(renderer is LineRenderer line && line.positionCount < 2))
+                {
+                    Vector3 p = renderer.transform.position;
+                    string colour = renderer is SpriteRenderer sprite ? ", " + sprite.color : "";
+                    Console.WriteLine(FormattableString.Invariant(
+                        $"Seen: {renderer.name} at ({p.x:0.00}, {p.y:0.00}, {p.z:0.00}), yaw {renderer.transform.eulerAngles.y:0}{colour}"));
                 }
             }
 
