@@ -81,6 +81,7 @@ namespace Example
             CreateNetworkWarning();
             CreateLanguageZone();
             CreateInfoArea();
+            CreateRobot();
         }
 
         private Camera CreateWindowsRig()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,9 +6,10 @@ using UnityEngine.UI;
 namespace Example
 {
     /// <summary>
-    /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the
-    /// enabled renderers, the audio clips playing, then every active object under an active root
-    /// Canvas with its text, sprite or slider value, indented by depth.
+    /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
+    /// clips playing, each visible renderer in the world (where it stands, its sprite colour), then
+    /// every active object under an active root Canvas with its text, sprite or slider value,
+    /// indented by depth.
     /// </summary>
     public static class Screen
     {
@@ -24,25 +24,22 @@ namespace Example
                     $"View: camera at ({p.x:0.00}, {p.y:0.00}, {p.z:0.00}), yaw {e.y:0}, pitch {Mathf.DeltaAngle(0f, e.x):0}"));
             }
 
-            var drawn = new List<string>();
-            foreach (Renderer renderer in UnityEngine.Object.FindObjectsOfType<Renderer>())
-            {
-                if (renderer.enabled)
-                {
-                    drawn.Add(renderer.name);
-                }
-            }
-
-            if (drawn.Count > 0)
-            {
-                Console.WriteLine("Drawn: " + string.Join(", ", drawn));
-            }
-
             foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
             {
                 if (source.isPlaying)
                 {
                     Console.WriteLine($"Audio: {source.clip.name} on {source.name}");
+                }
+            }
+
+            foreach (Renderer renderer in UnityEngine.Object.FindObjectsOfType<Renderer>())
+            {
+                if (renderer.enabled && !(renderer is LineRenderer line && line.positionCount < 2))
+                {
+                    Vector3 p = renderer.transform.position;
+                    string colour = renderer is SpriteRenderer sprite ? ", " + sprite.color : "";
+                    Console.WriteLine(FormattableString.Invariant(
+                        $"Seen: {renderer.name} at ({p.x:0.00}, {p.y:0.00}, {p.z:0.00}), yaw {renderer.transform.eulerAngles.y:0}{colour}"));
                 }
             }
 
