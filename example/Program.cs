@@ -57,8 +57,11 @@ namespace Example
                 case "look" when words.Length == 3 && TryVector(words, out Vector2 look):
                     scene.WindowsInput.SetValue("Look", look);
                     return true;
-                case "click" when arg != null:
-                    Click(arg);
+                case "click" when words.Length == 2:
+                    Click(arg, 1);
+                    return true;
+                case "click" when words.Length == 3 && int.TryParse(words[2], out int nth) && nth > 0:
+                    Click(arg, nth);
                     return true;
                 case "slider" when words.Length == 3 && TryNumber(words[2], out float value):
                     SetSlider(arg, value);
@@ -80,16 +83,22 @@ namespace Example
             }
         }
 
-        private static void Click(string name)
+        /// <summary>
+        /// Clicks the nth active, interactable button named NAME that can be seen: one under an object
+        /// scaled to zero is hidden (copies of a prefab share a name, so nth tells them apart).
+        /// </summary>
+        private static void Click(string name, int nth)
         {
-            Button button = GameObject.Find(name)?.GetComponent<Button>();
-            if (button == null || !button.isActiveAndEnabled || !button.interactable)
+            foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
             {
-                Console.WriteLine($"No active, interactable button named {name}.");
-                return;
+                if (button.name == name && button.isActiveAndEnabled && button.interactable && Screen.Visible(button.transform) && --nth == 0)
+                {
+                    button.onClick.Invoke();
+                    return;
+                }
             }
 
-            button.onClick.Invoke();
+            Console.WriteLine($"No active, interactable button named {name}.");
         }
 
         private static void SetSlider(string name, float value)

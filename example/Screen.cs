@@ -8,7 +8,7 @@ namespace Example
     /// <summary>
     /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
     /// clips playing, then every active object under an active root Canvas with its text, sprite or
-    /// slider value, indented by depth.
+    /// slider value, indented by depth; an object scaled to zero is hidden with its children.
     /// </summary>
     public static class Screen
     {
@@ -42,7 +42,7 @@ namespace Example
 
         private static void Print(Transform t, int depth)
         {
-            if (!t.gameObject.activeSelf)
+            if (!t.gameObject.activeSelf || t.localScale == Vector3.zero)
             {
                 return;
             }
@@ -52,6 +52,20 @@ namespace Example
             {
                 Print(t.GetChild(i), depth + 1);
             }
+        }
+
+        /// <summary>False when the object or a parent is scaled to zero (e.g. a booth's hidden pages).</summary>
+        public static bool Visible(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                if (t.localScale == Vector3.zero)
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         private static string Describe(GameObject go)

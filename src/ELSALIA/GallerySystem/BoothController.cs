@@ -803,10 +803,11 @@ namespace ELSALIA.GallerySystem
             gridModeUI.SetActive(false);
             if (subTopicGridUI != null) subTopicGridUI.SetActive(false);
             // The booth thumbnail view reuses singleMediaUI and photoDisplayImage to show the
-            // cover image. It is therefore shown here, and the video controls are hidden.
+            // cover image. It is therefore shown here, and the video and its controls are hidden.
             singleMediaUI.SetActive(true);
             boothThumbnailImage?.gameObject.SetActive(true);
             photoDisplayImage.gameObject.SetActive(true);
+            youtubeSimplified.gameObject.SetActive(false);
 
             // 隐藏播放视频按钮
             open360VideoButton.gameObject.SetActive(false);
