@@ -82,6 +82,7 @@ namespace Example
             CreateLanguageZone();
             CreateInfoArea();
             CreateRobot();
+            CreateGallery();
         }
 
         private Camera CreateWindowsRig()
