@@ -76,6 +76,11 @@ namespace Example
                 return ": [" + image.sprite.name + "]";
             }
 
+            if (go.GetComponent<CanvasGroup>() is CanvasGroup group)
+            {
+                return ": alpha " + group.alpha.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+            }
+
             return "";
         }
     }

@@ -13,6 +13,7 @@ public class DivinationSystemStartButton : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        startButton.onClick.AddListener(OnClick);
     }
 
     private void OnClick()

@@ -1,6 +1,6 @@
 // Stand-in for Unity physics, kept plain: box, sphere and character-controller colliders in world
 // space, raycasts and sphere checks against them, rigidbodies that fall under gravity and come to
-// rest on a collider below, and trigger enter/stay/exit messages.
+// rest on a collider below (a box tips onto a face), and trigger enter/stay/exit messages.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -401,6 +401,33 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Gravity tips a box that rests on an edge or corner onto the face whose side its centre
+        /// of mass lies over: the box axis nearest to down, weighed by the box's size along it.
+        /// The result turns that face toward down; its length is the sine of the angle left.
+        /// </summary>
+        private Vector3 TippingAxis(BoxCollider box)
+        {
+            Vector3 down = Physics.gravity.normalized;
+            Vector3 face = down;
+            float best = -1f;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                Vector3 local = Vector3.zero;
+                local[axis] = 1f;
+                Vector3 world = transform.TransformDirection(local);
+                float extent = Mathf.Max(Mathf.Abs(box.size[axis] * transform.lossyScale[axis]), 1e-4f);
+                float along = Vector3.Dot(world, down);
+                if (Mathf.Abs(along) / extent > best)
+                {
+                    best = Mathf.Abs(along) / extent;
+                    face = along < 0f ? -world : world;
+                }
+            }
+
+            return Vector3.Cross(face, down);
+        }
+
         internal void Integrate(float dt)
         {
             if (isKinematic || IsSleeping())
@@ -457,6 +484,10 @@ namespace UnityEngine
                 float keep = Mathf.Max(0f, 1f - 6f * dt);
                 velocity = new Vector3(velocity.x * keep, velocity.y, velocity.z * keep);
                 angularVelocity *= keep;
+                if (own is BoxCollider box)
+                {
+                    angularVelocity += TippingAxis(box) * (2f * Physics.gravity.magnitude * dt);
+                }
             }
 
             bool still = grounded && velocity.sqrMagnitude < 0.0025f && angularVelocity.sqrMagnitude < 0.0025f;

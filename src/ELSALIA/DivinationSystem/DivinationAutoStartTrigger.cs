@@ -55,7 +55,7 @@ namespace ELSALIA.DivinationSystem
             }
 
             // Walking in while a game is already running does not restart it.
-            if (onlyWhenIdle && divinationSystem.CurrentState != DivinationSystem.DivinationState.Idle)
+            if (onlyWhenIdle && divinationSystem.CurrentState != DivinationSystem.DivinationGameState.Idle)
             {
                 if (debugMode)
                 {

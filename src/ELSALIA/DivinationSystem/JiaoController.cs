@@ -71,9 +71,11 @@ namespace ELSALIA.DivinationSystem
             HoldStill();
         }
 
+        /// <summary>Physics off for the move to the result display; the block stays stopped.</summary>
         public void SetShowingResult()
         {
-            HoldStill();
+            Body.isKinematic = true;
+            isThrown = false;
         }
 
         /// <summary>
