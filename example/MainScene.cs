@@ -83,6 +83,7 @@ namespace Example
             CreateInfoArea();
             CreateRobot();
             CreateGallery();
+            CreateDivination();
         }
 
         private Camera CreateWindowsRig()
