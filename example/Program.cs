@@ -8,13 +8,15 @@ namespace Example
 {
     /// <summary>
     /// Runs MainScene and turns typed lines into device input. Nothing moves between lines except
-    /// through "wait"; end of input or "quit" ends the program. "-- vr" starts on the VR platform.
+    /// through "wait"; end of input or "quit" ends the program. "-- vr" starts on the VR platform;
+    /// "-- hisplayer" plays 360 videos on HISPlayer, "-- envloop" turns the environment loop on.
     /// </summary>
     public static class Program
     {
         public static void Main(string[] args)
         {
             MainScene scene = MainScene.Build(Array.IndexOf(args, "vr") >= 0);
+            scene.SetVideoOptions(Array.IndexOf(args, "hisplayer") >= 0, Array.IndexOf(args, "envloop") >= 0);
             string line;
             while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
             {

@@ -1,4 +1,5 @@
 using System;
+using HISPlayerAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,9 +7,9 @@ using UnityEngine.UI;
 namespace Example
 {
     /// <summary>
-    /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
-    /// clips playing, then every active object under an active root Canvas with its text, sprite or
-    /// slider value, indented by depth.
+    /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the sky,
+    /// the HISPlayer streams, the audio clips playing, then every visible object under an active root
+    /// Canvas with its text, sprite or slider value (and a child's offset or scale), indented by depth.
     /// </summary>
     public static class Screen
     {
@@ -21,6 +22,16 @@ namespace Example
                 Vector3 e = camera.transform.eulerAngles;
                 Console.WriteLine(FormattableString.Invariant(
                     $"View: camera at ({p.x:0.00}, {p.y:0.00}, {p.z:0.00}), yaw {e.y:0}, pitch {Mathf.DeltaAngle(0f, e.x):0}"));
+            }
+
+            if (RenderSettings.skybox != null)
+            {
+                Console.WriteLine("Sky: " + RenderSettings.skybox.name);
+            }
+
+            foreach (string stream in HISPlayerManager.DescribeStreams())
+            {
+                Console.WriteLine("Video: " + stream);
             }
 
             foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
@@ -42,16 +53,27 @@ namespace Example
 
         private static void Print(Transform t, int depth)
         {
-            if (!t.gameObject.activeSelf)
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
+            if (!t.gameObject.activeSelf || (group != null && group.alpha <= 0f))
             {
                 return;
             }
 
-            Console.WriteLine(new string(' ', depth * 2) + t.name + Describe(t.gameObject));
+            string alpha = group != null && group.alpha < 1f ? FormattableString.Invariant($" (alpha {group.alpha:0.00})") : "";
+            Console.WriteLine(new string(' ', depth * 2) + t.name + alpha + Describe(t.gameObject) + (depth > 0 ? Placement(t) : ""));
             for (int i = 0; i < t.childCount; i++)
             {
                 Print(t.GetChild(i), depth + 1);
             }
+        }
+
+        /// <summary>Where a child is drawn off its parent: its local position and scale when not at rest.</summary>
+        private static string Placement(Transform t)
+        {
+            Vector3 p = t.localPosition;
+            Vector3 s = t.localScale;
+            return (p != Vector3.zero ? FormattableString.Invariant($" at ({p.x:0.00}, {p.y:0.00}, {p.z:0.00})") : "")
+                + (s != Vector3.one ? FormattableString.Invariant($" scale ({s.x:0.00}, {s.y:0.00}, {s.z:0.00})") : "");
         }
 
         private static string Describe(GameObject go)

@@ -27,7 +27,7 @@ namespace HISPlayerAPI
 
     /// <summary>
     /// Streams are set up by SetUpPlayer, one per multiStreamProperties entry. ChangeVideoContent loads a URL;
-    /// Play opens it: PrepareFrames frames later EventPlaybackReady is raised, and one frame after that
+    /// Play opens it: PrepareSeconds of game time later EventPlaybackReady is raised, and one frame after that
     /// EventPlaybackPlay, then the position grows in game time until ClipSeconds, when EventEndOfContent is
     /// raised (nothing loops). A bad URL raises ErrorInfo (InvalidUrl) on the next frame after Play.
     /// Buffering, end of playlist and network failure are never raised: there is no network.
@@ -37,7 +37,8 @@ namespace HISPlayerAPI
         /// <summary>Length of every clip, in seconds: the stand-in has no media. Reset to 30 by Engine.Reset.</summary>
         public static float ClipSeconds = 30f;
 
-        private const int PrepareFrames = 3;
+        /// <summary>Time a stream takes to open its URL before it is ready.</summary>
+        private const float PrepareSeconds = 0.5f;
 
         private static readonly List<HISPlayerManager> Live = new List<HISPlayerManager>();
 
@@ -81,7 +82,7 @@ namespace HISPlayerAPI
         {
             public string url;
             public Phase phase = Phase.Idle;
-            public int framesLeft;
+            public float secondsLeft;
             public bool ready;
             public double positionMs;
             public long durationMs;
@@ -161,7 +162,7 @@ namespace HISPlayerAPI
                     else
                     {
                         s.phase = Phase.Preparing;
-                        s.framesLeft = PrepareFrames;
+                        s.secondsLeft = PrepareSeconds;
                     }
 
                     break;
@@ -175,7 +176,7 @@ namespace HISPlayerAPI
 
                     s.ready = false;
                     s.phase = Phase.Preparing;
-                    s.framesLeft = PrepareFrames;
+                    s.secondsLeft = PrepareSeconds;
                     break;
             }
         }
@@ -254,6 +255,29 @@ namespace HISPlayerAPI
         {
             Stream s = Find(playerIndex);
             return s != null && s.ready ? s.durationMs : 0;
+        }
+
+        /// <summary>
+        /// What the host's renderer shows: a line per stream holding content, with its material, phase,
+        /// URL, position, length and volume.
+        /// </summary>
+        public static IEnumerable<string> DescribeStreams()
+        {
+            foreach (HISPlayerManager manager in Live)
+            {
+                for (int i = 0; manager != null && i < manager.streams.Count; i++)
+                {
+                    Stream s = manager.streams[i];
+                    if (s.url == null || s.phase == Phase.Idle)
+                    {
+                        continue;
+                    }
+
+                    string material = i < manager.multiStreamProperties.Count ? manager.multiStreamProperties[i].material?.name : null;
+                    yield return FormattableString.Invariant(
+                        $"stream {i} on {material}: {s.phase.ToString().ToLowerInvariant()} {s.url} {s.positionMs / 1000.0:0.0} / {s.durationMs / 1000.0:0} s, volume {s.volume:0.##}");
+                }
+            }
         }
 
         protected virtual void EventPlaybackReady(HISPlayerEventInfo eventInfo)
@@ -336,8 +360,8 @@ namespace HISPlayerAPI
                 switch (s.phase)
                 {
                     case Phase.Preparing:
-                        s.framesLeft--;
-                        if (s.framesLeft <= 0)
+                        s.secondsLeft -= Time.deltaTime;
+                        if (s.secondsLeft <= 0f)
                         {
                             s.ready = true;
                             s.durationMs = ClipMilliseconds();
