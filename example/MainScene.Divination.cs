@@ -86,12 +86,6 @@ namespace Example
             zone.AddComponent<DivinationAutoStartTrigger>()
                 .Set("divinationSystem", system)
                 .Set("triggerOnce", false);
-
-            RectTransform fade = Canvas("DivinationFadeCanvas", null);
-            var group = fade.gameObject.AddComponent<CanvasGroup>();
-            group.alpha = 0f;
-            group.blocksRaycasts = false;
-            fade.gameObject.AddComponent<FadeCanvasController>().canvasGroup = group;
         }
 
         private static Transform Point(string name, Transform parent, Vector3 position, Quaternion rotation)

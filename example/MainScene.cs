@@ -80,10 +80,12 @@ namespace Example
             CreateDebugOverlay();
             CreateNetworkWarning();
             CreateLanguageZone();
+            CreateFadeCanvas();
             CreateInfoArea();
             CreateRobot();
             CreateGallery();
             CreateDivination();
+            CreateVideo();
         }
 
         private Camera CreateWindowsRig()
@@ -289,6 +291,17 @@ namespace Example
             var listener = kiosk.gameObject.AddComponent<IntroStateUIListener>();
             listener.chineseButton = MakeButton("KioskChineseButton", kiosk, "中文");
             listener.englishButton = MakeButton("KioskEnglishButton", kiosk, "English");
+        }
+
+        /// <summary>The black screen that every area's fades (360 videos, VR reset, divination) tween.</summary>
+        private static void CreateFadeCanvas()
+        {
+            RectTransform fade = Canvas("FadeCanvas", null);
+            var group = fade.gameObject.AddComponent<CanvasGroup>();
+            group.alpha = 0f;
+            group.blocksRaycasts = false;
+            Panel("FadeBlack", fade).gameObject.AddComponent<Image>().color = new Color(0f, 0f, 0f, 1f);
+            fade.gameObject.AddComponent<FadeCanvasController>().canvasGroup = group;
         }
 
         private static Text Localized(string name, Transform parent, string term)

@@ -81,13 +81,13 @@ namespace Game.Tests
             Assert.Equal(1, starts);
             Assert.IsType<DivinationState>(scene.Player.CurrentState);
             Play.Seconds(0.5f);
-            Assert.InRange(GameObject.Find("DivinationFadeCanvas").GetComponent<CanvasGroup>().alpha, 0.3f, 0.99f);
+            Assert.InRange(GameObject.Find("FadeCanvas").GetComponent<CanvasGroup>().alpha, 0.3f, 0.99f);
 
             Play.Seconds(3.1f);
             Assert.True(Vector3.Distance(GameObject.Find("DivinationSpot").transform.position, scene.WindowsRig.transform.position) < 0.01f);
             Assert.True(Play.Shown("DivinationIntro"));
             Assert.Equal("0", Text("DivinationShengJiaoCount"));
-            Assert.Equal(0f, GameObject.Find("DivinationFadeCanvas").GetComponent<CanvasGroup>().alpha);
+            Assert.Equal(0f, GameObject.Find("FadeCanvas").GetComponent<CanvasGroup>().alpha);
             Assert.False(scene.WindowsRig.GetComponent<WindowsPlayerController>().movementEnabled);
         }
 
@@ -215,7 +215,7 @@ namespace Game.Tests
             GameEventManager.AddListener(GameEvent.EndDivinationSystem, _ => ends++);
             Play.Click("DivinationExitButton");
             Play.Seconds(0.5f);
-            Assert.InRange(GameObject.Find("DivinationFadeCanvas").GetComponent<CanvasGroup>().alpha, 0.3f, 0.99f);
+            Assert.InRange(GameObject.Find("FadeCanvas").GetComponent<CanvasGroup>().alpha, 0.3f, 0.99f);
             Assert.Equal(0, ends);
 
             Play.Seconds(1.8f);
@@ -225,7 +225,7 @@ namespace Game.Tests
             Assert.True(Vector3.Distance(GameObject.Find("DivinationReturnPoint").transform.position, scene.WindowsRig.transform.position) < 0.01f);
             Assert.True(scene.WindowsRig.GetComponent<WindowsPlayerController>().movementEnabled);
             Assert.False(Play.Shown("DivinationResult"));
-            Assert.Equal(0f, GameObject.Find("DivinationFadeCanvas").GetComponent<CanvasGroup>().alpha);
+            Assert.Equal(0f, GameObject.Find("FadeCanvas").GetComponent<CanvasGroup>().alpha);
         }
     }
 }
