@@ -19,7 +19,7 @@ namespace Example
     /// What the Unity scene holds for the game's jobs: the objects, their components, the references
     /// the Inspector sets and the content. Names of objects are what the typed commands take.
     /// </summary>
-    public sealed class MainScene
+    public sealed partial class MainScene
     {
         public PlatformManager Platform { get; private set; }
         public PlayerController Player { get; private set; }
@@ -80,6 +80,7 @@ namespace Example
             CreateDebugOverlay();
             CreateNetworkWarning();
             CreateLanguageZone();
+            CreateVR();
         }
 
         private Camera CreateWindowsRig()

@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
+using _NORVALIA.Scripts.Utility;
 using HurricaneVR.Framework.ControllerInput;
+using HurricaneVR.Framework.Shared;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -66,6 +68,10 @@ namespace Example
                 case "goto" when arg != null:
                     GoTo(scene, arg);
                     return true;
+                case "vr" when words.Length == 4 && words[2] == "aim":
+                    return Aim(scene, arg, words[3]);
+                case "pointer" when arg != null:
+                    return CallPointerHelper(words);
                 case "vr" when words.Length == 4 && TryVRButton(scene, words, out HVRController hand, out HVRButtons button):
                     hand.SetButton(button, words[3] == "down");
                     return true;
@@ -116,6 +122,59 @@ namespace Example
 
             GameObject rig = scene.WindowsRig.activeInHierarchy ? scene.WindowsRig : scene.VRRig;
             rig.transform.position = target.transform.position;
+        }
+
+        /// <summary>Turns the tracked headset or a controller (head|left|right) toward the named object.</summary>
+        private static bool Aim(MainScene scene, string device, string name)
+        {
+            Transform tracked = device == "head" ? scene.VRRig.transform.Find("VRCamera")
+                : device == "left" ? scene.LeftController.transform
+                : device == "right" ? scene.RightController.transform : null;
+            if (tracked == null)
+            {
+                return false;
+            }
+
+            GameObject target = GameObject.Find(name);
+            if (target == null)
+            {
+                Console.WriteLine($"No active object named {name}.");
+                return true;
+            }
+
+            tracked.rotation = Quaternion.LookRotation(target.transform.position - tracked.position);
+            return true;
+        }
+
+        /// <summary>
+        /// Calls the HVR UI pointer helper: "pointer manual on|off", "pointer select left|right NAME",
+        /// "pointer raycast left|right", "pointer clear".
+        /// </summary>
+        private static bool CallPointerHelper(string[] words)
+        {
+            HVRUIPointerHelper helper = HVRUIPointerHelper.Instance;
+            bool hand = words.Length > 2 && (words[2] == "left" || words[2] == "right");
+            HVRHandSide side = hand && words[2] == "left" ? HVRHandSide.Left : HVRHandSide.Right;
+            switch (words[1])
+            {
+                case "manual" when words.Length == 3 && words[2] == "on":
+                    helper.EnableManualControl();
+                    return true;
+                case "manual" when words.Length == 3 && words[2] == "off":
+                    helper.DisableManualControl();
+                    return true;
+                case "select" when words.Length == 4 && hand:
+                    helper.SetUIElement(side, GameObject.Find(words[3]));
+                    return true;
+                case "raycast" when words.Length == 3 && hand:
+                    helper.TrySetUIElementFromRaycast(side);
+                    return true;
+                case "clear" when words.Length == 2:
+                    helper.ClearAllPointers();
+                    return true;
+                default:
+                    return false;
+            }
         }
 
         /// <summary>Reads "vr left|right grip|trigger|secondary|menu down|up".</summary>

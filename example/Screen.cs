@@ -7,8 +7,8 @@ namespace Example
 {
     /// <summary>
     /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
-    /// clips playing, then every active object under an active root Canvas with its text, sprite or
-    /// slider value, indented by depth.
+    /// clips playing, then every active object under an active root Canvas with its text, sprite, slider
+    /// value, fade alpha or world-space position, indented by depth, then the shown pointer lines.
     /// </summary>
     public static class Screen
     {
@@ -36,6 +36,16 @@ namespace Example
                 if (canvas.transform.parent == null || canvas.transform.parent.GetComponentInParent<Canvas>() == null)
                 {
                     Print(canvas.transform, 0);
+                }
+            }
+
+            foreach (LineRenderer line in UnityEngine.Object.FindObjectsOfType<LineRenderer>())
+            {
+                if (line.enabled)
+                {
+                    Console.WriteLine("Line on " + line.name + (line.positionCount < 2
+                        ? ""
+                        : ": " + Point(line.GetPosition(0)) + " to " + Point(line.GetPosition(1))));
                 }
             }
         }
@@ -76,7 +86,22 @@ namespace Example
                 return ": [" + image.sprite.name + "]";
             }
 
+            if (go.GetComponent<CanvasGroup>() is CanvasGroup group)
+            {
+                return ": alpha " + group.alpha.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+            }
+
+            if (go.GetComponent<Canvas>() is Canvas canvas && canvas.renderMode == RenderMode.WorldSpace)
+            {
+                return " at " + Point(go.transform.position);
+            }
+
             return "";
+        }
+
+        private static string Point(Vector3 p)
+        {
+            return FormattableString.Invariant($"({p.x:0.00}, {p.y:0.00}, {p.z:0.00})");
         }
     }
 }

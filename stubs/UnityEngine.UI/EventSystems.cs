@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine.EventSystems: EventSystem tracks the current instance and its input module; no UI raycasting.
+// Stand-in for UnityEngine.EventSystems: EventSystem tracks the current instance and its input module, and raycasts
+// the graphics of world-space canvases that have an event camera.
 using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -42,10 +45,53 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        /// <summary>Clears the list: the stand-in has no graphic raycasters.</summary>
+        /// <summary>
+        /// Fills the list with the active graphics whose rect the ray from each world-space canvas's event
+        /// camera (worldCamera) through eventData.position crosses from the front: nearer canvases first,
+        /// and within a canvas the last drawn first.
+        /// </summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            var canvasHits = new List<(float distance, List<RaycastResult> hits)>();
+            foreach (Canvas canvas in FindObjectsOfType<Canvas>())
+            {
+                Camera camera = canvas.worldCamera;
+                if (camera == null || !canvas.isActiveAndEnabled || canvas.renderMode != RenderMode.WorldSpace)
+                {
+                    continue;
+                }
+
+                Ray ray = camera.ViewportPointToRay(new Vector3(eventData.position.x / camera.pixelWidth,
+                    eventData.position.y / camera.pixelHeight, 0f));
+                var hits = new List<RaycastResult>();
+                foreach (Graphic graphic in canvas.GetComponentsInChildren<Graphic>())
+                {
+                    Transform t = graphic.transform;
+                    float facing = Vector3.Dot(ray.direction, t.forward);
+                    float distance = facing > 1e-6f ? Vector3.Dot(t.position - ray.origin, t.forward) / facing : -1f;
+                    if (distance < 0f || !graphic.enabled || !(t is RectTransform rect))
+                    {
+                        continue;
+                    }
+
+                    Vector3 point = ray.GetPoint(distance);
+                    Vector3 local = t.InverseTransformPoint(point);
+                    if (Mathf.Abs(local.x / rect.sizeDelta.x + rect.pivot.x - 0.5f) <= 0.5f &&
+                        Mathf.Abs(local.y / rect.sizeDelta.y + rect.pivot.y - 0.5f) <= 0.5f)
+                    {
+                        hits.Insert(0,
+                            new RaycastResult { gameObject = graphic.gameObject, distance = distance, worldPosition = point });
+                    }
+                }
+
+                if (hits.Count > 0)
+                {
+                    canvasHits.Add((hits[0].distance, hits));
+                }
+            }
+
+            raycastResults.AddRange(canvasHits.OrderBy(c => c.distance).SelectMany(c => c.hits));
         }
 
         private void OnEnable()

@@ -127,6 +127,11 @@ namespace UnityEngine
         {
             positions[index] = position;
         }
+
+        public Vector3 GetPosition(int index)
+        {
+            return positions[index];
+        }
     }
 
     /// <summary>Editor drawing: nothing is drawn, the calls are accepted.</summary>
