@@ -86,6 +86,7 @@ namespace Example
             CreateGallery();
             CreateDivination();
             CreateVideo();
+            CreateVR();
         }
 
         private Camera CreateWindowsRig()

@@ -10,8 +10,9 @@ namespace Example
     /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the sky,
     /// the HISPlayer streams, the audio clips playing, each visible renderer in the world (where it
     /// stands, its sprite colour), then every visible object under an active root Canvas with its text,
-    /// sprite or slider value (a CanvasGroup's alpha below 1, a child's offset or scale), indented by
-    /// depth; an object scaled to zero or in a CanvasGroup at alpha 0 is hidden with its children.
+    /// sprite or slider value (a CanvasGroup's alpha below 1, a child's offset or scale, a world-space
+    /// canvas's position), indented by depth; an object scaled to zero or in a CanvasGroup at alpha 0 is
+    /// hidden with its children. Then the shown pointer lines.
     /// </summary>
     public static class Screen
     {
@@ -46,7 +47,7 @@ namespace Example
 
             foreach (Renderer renderer in UnityEngine.Object.FindObjectsOfType<Renderer>())
             {
-                if (renderer.enabled && !(renderer is LineRenderer line && line.positionCount < 2))
+                if (renderer.enabled && !(renderer is LineRenderer))
                 {
                     Vector3 p = renderer.transform.position;
                     string colour = renderer is SpriteRenderer sprite ? ", " + sprite.color : "";
@@ -60,6 +61,16 @@ namespace Example
                 if (canvas.transform.parent == null || canvas.transform.parent.GetComponentInParent<Canvas>() == null)
                 {
                     Print(canvas.transform, 0);
+                }
+            }
+
+            foreach (LineRenderer line in UnityEngine.Object.FindObjectsOfType<LineRenderer>())
+            {
+                if (line.enabled)
+                {
+                    Console.WriteLine("Line on " + line.name + (line.positionCount < 2
+                        ? ""
+                        : ": " + Point(line.GetPosition(0)) + " to " + Point(line.GetPosition(1))));
                 }
             }
         }
@@ -125,7 +136,17 @@ namespace Example
                 return ": [" + image.sprite.name + "]";
             }
 
+            if (go.GetComponent<Canvas>() is Canvas canvas && canvas.renderMode == RenderMode.WorldSpace)
+            {
+                return " at " + Point(go.transform.position);
+            }
+
             return "";
+        }
+
+        private static string Point(Vector3 p)
+        {
+            return FormattableString.Invariant($"({p.x:0.00}, {p.y:0.00}, {p.z:0.00})");
         }
     }
 }
