@@ -57,7 +57,7 @@ namespace Game.Tests
         }
 
         /// <summary>Picks the blocks up, throws them and waits for the round's result; returns its term.</summary>
-        private static string ThrowRound(MainScene scene)
+        internal static string ThrowRound(MainScene scene)
         {
             Press(scene);
             Play.Seconds(1.1f);
@@ -76,10 +76,14 @@ namespace Game.Tests
             MainScene scene = Play.SceneInNormalPlay();
             int starts = 0;
             GameEventManager.AddListener(GameEvent.StartDivinationSystem, _ => starts++);
+            Play.Click("Video2DPlayButton");
+            Play.Seconds(1f);
+            Assert.Equal(ActiveVideoPlayer.Flat2D, HisPlayerCentralManager.Instance.ActiveType);
 
             Play.Click("DivinationStartButton");
             Assert.Equal(1, starts);
             Assert.IsType<DivinationState>(scene.Player.CurrentState);
+            Assert.Equal(ActiveVideoPlayer.None, HisPlayerCentralManager.Instance.ActiveType);
             Play.Seconds(0.5f);
             Assert.InRange(GameObject.Find("FadeCanvas").GetComponent<CanvasGroup>().alpha, 0.3f, 0.99f);
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ELSALIA.DivinationSystem;
 using ELSALIA.RobotGuideSystem;
 using Example;
 using UnityEngine;
@@ -154,27 +155,32 @@ namespace Game.Tests
             Assert.False(Play.Shown("RobotDialogueCanvas"));
         }
 
-        /// <summary>DivinationSystem pauses the robot on its start and resumes it on exit.</summary>
+        /// <summary>DivinationSystem pauses the robot on its start and resumes it on its exit.</summary>
         [Fact]
-        public void PauseStopsDialogueAndFollowingUntilResume()
+        public void DivinationPausesTheRobotUntilItsExit()
         {
             MainScene scene = Play.SceneInNormalPlay();
             Put(scene, new Vector3(25.5f, 0f, 2f));
             RunUntil(State.PlayingWelcomeDialogue, 2f);
+            GameObject.Find("DivinationSystem").GetComponent<DivinationSystem>()
+                .Set("gameMode", DivinationSystem.DivinationMode.SingleRound);
 
-            Robot.PauseFollowing();
-            Play.Seconds(0.5f);
+            Play.Click("DivinationStartButton");
+            Play.Seconds(3.6f);
             Assert.False(Play.Shown("RobotDialogueCanvas"));
             Vector3 paused = RobotPosition;
-            Put(scene, new Vector3(24f, 0f, -4f));
-            Play.Seconds(3f);
+            DivinationTests.ThrowRound(scene);
+            scene.WindowsInput.QueueButton("Interact");
+            Play.Seconds(2.1f);
             Assert.Equal(paused, RobotPosition);
             Assert.Equal(State.PlayingWelcomeDialogue, Robot.CurrentState);
 
-            Robot.ResumeFollowing();
-            Assert.Equal(State.FollowingIdle, Robot.CurrentState);
-            Play.Seconds(8f);
-            Assert.InRange(Vector3.Distance(RobotPosition, new Vector3(24f, 0f, -8f)), 0f, 1f);
+            Play.Click("DivinationExitButton");
+            Play.Seconds(2.3f);
+            Assert.IsType<NormalState>(scene.Player.CurrentState);
+            Play.Seconds(3f);
+            Vector3 player = scene.WindowsRig.transform.position;
+            Assert.True(Vector3.Distance(RobotPosition, player) < Vector3.Distance(paused, player) - 5f, "the robot follows again");
         }
     }
 }
