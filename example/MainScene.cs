@@ -83,6 +83,7 @@ namespace Example
             CreateInfoArea();
             CreateRobot();
             CreateGallery();
+            CreateVrRoom();
         }
 
         private Camera CreateWindowsRig()

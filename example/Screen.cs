@@ -9,7 +9,7 @@ namespace Example
     /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
     /// clips playing, each visible renderer in the world (where it stands, its sprite colour), then
     /// every active object under an active root Canvas with its text, sprite or slider value,
-    /// indented by depth; an object scaled to zero is hidden with its children.
+    /// indented by depth; an object scaled to zero or a transparent CanvasGroup is hidden with its children.
     /// </summary>
     public static class Screen
     {
@@ -54,7 +54,7 @@ namespace Example
 
         private static void Print(Transform t, int depth)
         {
-            if (!t.gameObject.activeSelf || t.localScale == Vector3.zero)
+            if (!t.gameObject.activeSelf || Hidden(t))
             {
                 return;
             }
@@ -66,18 +66,26 @@ namespace Example
             }
         }
 
-        /// <summary>False when the object or a parent is scaled to zero (e.g. a booth's hidden pages).</summary>
+        /// <summary>
+        /// False when the object or a parent is scaled to zero (e.g. a booth's hidden pages) or is a
+        /// fully transparent CanvasGroup (e.g. the 360 wall's hidden pages).
+        /// </summary>
         public static bool Visible(Transform t)
         {
             for (; t != null; t = t.parent)
             {
-                if (t.localScale == Vector3.zero)
+                if (Hidden(t))
                 {
                     return false;
                 }
             }
 
             return true;
+        }
+
+        private static bool Hidden(Transform t)
+        {
+            return t.localScale == Vector3.zero || t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha == 0f;
         }
 
         private static string Describe(GameObject go)
