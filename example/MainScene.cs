@@ -87,6 +87,7 @@ namespace Example
             CreateDivination();
             CreateVideo();
             CreateVR();
+            CreateVrRoom();
         }
 
         private Camera CreateWindowsRig()

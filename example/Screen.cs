@@ -77,11 +77,12 @@ namespace Example
 
         private static void Print(Transform t, int depth)
         {
-            CanvasGroup group = t.GetComponent<CanvasGroup>();
-            if (!t.gameObject.activeSelf || t.localScale == Vector3.zero || (group != null && group.alpha <= 0f))
+            if (!t.gameObject.activeSelf || Hidden(t))
             {
                 return;
             }
+
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
 
             string alpha = group != null && group.alpha < 1f ? FormattableString.Invariant($" (alpha {group.alpha:0.00})") : "";
             Console.WriteLine(new string(' ', depth * 2) + t.name + alpha + Describe(t.gameObject) + (depth > 0 ? Placement(t) : ""));
@@ -91,18 +92,26 @@ namespace Example
             }
         }
 
-        /// <summary>False when the object or a parent is scaled to zero (e.g. a booth's hidden pages).</summary>
+        /// <summary>
+        /// False when the object or a parent is scaled to zero (e.g. a booth's hidden pages) or is a
+        /// fully transparent CanvasGroup (e.g. the 360 wall's hidden pages).
+        /// </summary>
         public static bool Visible(Transform t)
         {
             for (; t != null; t = t.parent)
             {
-                if (t.localScale == Vector3.zero)
+                if (Hidden(t))
                 {
                     return false;
                 }
             }
 
             return true;
+        }
+
+        private static bool Hidden(Transform t)
+        {
+            return t.localScale == Vector3.zero || t.GetComponent<CanvasGroup>() is CanvasGroup group && group.alpha == 0f;
         }
 
         /// <summary>Where a child is drawn off its parent: its local position and scale when not at rest.</summary>
