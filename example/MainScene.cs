@@ -83,6 +83,7 @@ namespace Example
             CreateInfoArea();
             CreateRobot();
             CreateGallery();
+            CreateMapBooths();
         }
 
         private Camera CreateWindowsRig()

@@ -8,7 +8,7 @@ namespace Example
     /// <summary>
     /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the audio
     /// clips playing, each visible renderer in the world (where it stands, its sprite colour), then
-    /// every active object under an active root Canvas with its text, sprite or slider value,
+    /// every active object under an active root Canvas with its text, sprite, slider value or scroll position,
     /// indented by depth; an object scaled to zero is hidden with its children.
     /// </summary>
     public static class Screen
@@ -95,6 +95,11 @@ namespace Example
             if (go.GetComponent<Slider>() is Slider slider)
             {
                 return ": " + slider.value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+            }
+
+            if (go.GetComponent<ScrollRect>() is ScrollRect scroll)
+            {
+                return FormattableString.Invariant($": scrolled to ({scroll.horizontalNormalizedPosition:0.##}, {scroll.verticalNormalizedPosition:0.##})");
             }
 
             if (go.GetComponent<Image>() is Image image && image.sprite != null)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DG.Tweening;
 using ELSALIA.GallerySystem;
 using UnityEngine;
 using UnityEngine.UI;

@@ -130,9 +130,34 @@ namespace UnityEngine.UI
 
     public static class LayoutRebuilder
     {
-        /// <summary>No-op: the stand-in has no layout pass.</summary>
+        /// <summary>
+        /// A layout group on the root places its active children edge to edge by their size, from
+        /// the left (horizontal) or the top (vertical); the root keeps its own size.
+        /// </summary>
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
+            var group = layoutRoot.GetComponent<HorizontalOrVerticalLayoutGroup>();
+            if (group == null)
+            {
+                return;
+            }
+
+            bool horizontal = group is HorizontalLayoutGroup;
+            float edge = horizontal ? -layoutRoot.pivot.x * layoutRoot.sizeDelta.x : (1f - layoutRoot.pivot.y) * layoutRoot.sizeDelta.y;
+            for (int i = 0; i < layoutRoot.childCount; i++)
+            {
+                if (!(layoutRoot.GetChild(i) is RectTransform child) || !child.gameObject.activeSelf)
+                {
+                    continue;
+                }
+
+                Vector3 p = child.localPosition;
+                Vector2 size = child.sizeDelta;
+                child.localPosition = horizontal
+                    ? new Vector3(edge + child.pivot.x * size.x, p.y, p.z)
+                    : new Vector3(p.x, edge - (1f - child.pivot.y) * size.y, p.z);
+                edge += horizontal ? size.x : -size.y;
+            }
         }
     }
 }
