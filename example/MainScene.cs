@@ -88,6 +88,7 @@ namespace Example
             CreateVideo();
             CreateVR();
             CreateVrRoom();
+            CreateMapBooths();
         }
 
         private Camera CreateWindowsRig()

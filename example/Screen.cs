@@ -10,7 +10,7 @@ namespace Example
     /// The renderer's and speakers' stand-in: prints where the main camera stands and looks, the sky,
     /// the HISPlayer streams, the audio clips playing, each visible renderer in the world (where it
     /// stands, its sprite colour), then every visible object under an active root Canvas with its text,
-    /// sprite or slider value (a CanvasGroup's alpha below 1, a child's offset or scale, a world-space
+    /// sprite, slider value or scroll position (a CanvasGroup's alpha below 1, a child's offset or scale, a world-space
     /// canvas's position), indented by depth; an object scaled to zero or in a CanvasGroup at alpha 0 is
     /// hidden with its children. Then the shown pointer lines.
     /// </summary>
@@ -138,6 +138,11 @@ namespace Example
             if (go.GetComponent<Slider>() is Slider slider)
             {
                 return ": " + slider.value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+            }
+
+            if (go.GetComponent<ScrollRect>() is ScrollRect scroll)
+            {
+                return FormattableString.Invariant($": scrolled to ({scroll.horizontalNormalizedPosition:0.##}, {scroll.verticalNormalizedPosition:0.##})");
             }
 
             if (go.GetComponent<Image>() is Image image && image.sprite != null)
