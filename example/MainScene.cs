@@ -83,6 +83,7 @@ namespace Example
             CreateInfoArea();
             CreateRobot();
             CreateGallery();
+            CreateMediaTool();
         }
 
         private Camera CreateWindowsRig()

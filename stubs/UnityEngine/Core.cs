@@ -207,6 +207,15 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
+        /// <summary>A new instance, woken as the engine wakes one (Awake, then OnEnable).</summary>
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            var so = (T)Activator.CreateInstance(typeof(T), true);
+            Send(so, "Awake");
+            Send(so, "OnEnable");
+            return so;
+        }
+
         internal override void DestroyNow()
         {
             if (!destroyed)
@@ -244,6 +253,12 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
+        public TextAsset(string text)
+        {
+            this.text = text;
+        }
+
+        public string text { get; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -3,6 +3,9 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.ResourceLocations;
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
 
 namespace ELSALIA.GallerySystem
 {
@@ -74,7 +77,21 @@ namespace ELSALIA.GallerySystem
         /// </summary>
         public void ScanSourceFolder()
         {
+#if UNITY_EDITOR
+            string[] guids = FindTextures(sourceFolderPath);
+            foundTextureCount = guids.Length;
+            willCreateCount = 0;
+            foreach (string guid in guids)
+            {
+                string texturePath = AssetDatabase.GUIDToAssetPath(guid);
+                if (WillWrite(GetOutputPath(GetRelativePath(texturePath, sourceFolderPath))))
+                    willCreateCount++;
+            }
+
+            Debug.Log($"[MediaSOCreateTool] Found {foundTextureCount} textures in {sourceFolderPath}, {willCreateCount} SO files will be created");
+#else
             Debug.LogWarning("[MediaSOCreateTool] This tool can only be used in the Unity Editor!");
+#endif
         }
 
         /// <summary>
@@ -82,7 +99,26 @@ namespace ELSALIA.GallerySystem
         /// </summary>
         public void GenerateMediaSOFiles()
         {
+#if UNITY_EDITOR
+            string[] guids = FindTextures(sourceFolderPath);
+            if (guids.Length == 0)
+                return;
+
+            int written = 0;
+            foreach (string guid in guids)
+            {
+                string texturePath = AssetDatabase.GUIDToAssetPath(guid);
+                string outputPath = GetOutputPath(GetRelativePath(texturePath, sourceFolderPath));
+                if (SaveMediaSO(CreateMediaSO(texturePath, guid), outputPath))
+                    written++;
+            }
+
+            AssetDatabase.SaveAssets();
+            AssetDatabase.Refresh();
+            Debug.Log($"[MediaSOCreateTool] Generated {written} of {guids.Length} SO files in {outputFolderPath}");
+#else
             Debug.LogWarning("[MediaSOCreateTool] This tool can only be used in the Unity Editor!");
+#endif
         }
 
         /// <summary>
@@ -90,7 +126,24 @@ namespace ELSALIA.GallerySystem
         /// </summary>
         public void ScanCsvFile()
         {
+#if UNITY_EDITOR
+            List<CsvMediaEntry> entries = ReadCsvEntries();
+            Dictionary<string, string> thumbnailMap = FindThumbnails();
+            foundCsvEntryCount = entries.Count;
+            matchedThumbnailCount = 0;
+            willCreateCount = 0;
+            foreach (CsvMediaEntry entry in entries)
+            {
+                if (thumbnailMap.ContainsKey(entry.key))
+                    matchedThumbnailCount++;
+                if (WillWrite(GetCsvOutputPath(entry.key)))
+                    willCreateCount++;
+            }
+
+            Debug.Log($"[MediaSOCreateTool] Found {foundCsvEntryCount} CSV entries, {matchedThumbnailCount} thumbnails matched, {willCreateCount} SO files will be created");
+#else
             Debug.LogWarning("[MediaSOCreateTool] This tool can only be used in the Unity Editor!");
+#endif
         }
 
         /// <summary>
@@ -98,7 +151,25 @@ namespace ELSALIA.GallerySystem
         /// </summary>
         public void GenerateFromCsv()
         {
+#if UNITY_EDITOR
+            List<CsvMediaEntry> entries = ReadCsvEntries();
+            if (entries.Count == 0)
+                return;
+
+            Dictionary<string, string> thumbnailMap = FindThumbnails();
+            int written = 0;
+            foreach (CsvMediaEntry entry in entries)
+            {
+                if (SaveMediaSO(CreateMediaSOFromCsv(entry, thumbnailMap), GetCsvOutputPath(entry.key)))
+                    written++;
+            }
+
+            AssetDatabase.SaveAssets();
+            AssetDatabase.Refresh();
+            Debug.Log($"[MediaSOCreateTool] Generated {written} of {entries.Count} SO files from {csvFile.name}");
+#else
             Debug.LogWarning("[MediaSOCreateTool] This tool can only be used in the Unity Editor!");
+#endif
         }
 
         // ==================== 私有方法 ====================
@@ -169,7 +240,30 @@ namespace ELSALIA.GallerySystem
         /// </summary>
         private ScriptableObject CreateMediaSO(string texturePath, string guid)
         {
+#if UNITY_EDITOR
+            bool isPhoto = generateTargetType == GenerateTargetType.PhotoSO;
+            ScriptableObject mediaSO = isPhoto
+                ? ScriptableObject.CreateInstance<PhotoSO>()
+                : (ScriptableObject)ScriptableObject.CreateInstance<YouTubeVideoSO>();
+            var serialized = new SerializedObject(mediaSO);
+            serialized.FindProperty("mediaID").stringValue = Path.GetFileNameWithoutExtension(texturePath);
+            serialized.FindProperty("thumbnail").objectReferenceValue = LoadThumbnailSprite(texturePath);
+            if (isPhoto)
+            {
+                serialized.FindProperty("mediaType").enumValueIndex = (int)MediaType.Photo;
+                serialized.FindProperty("addressableKey").stringValue = useAssetPathAsKey ? texturePath : guid;
+            }
+            else
+            {
+                serialized.FindProperty("mediaType").enumValueIndex = (int)(createAs360Video ? MediaType.Video360 : MediaType.Video2D);
+                serialized.FindProperty("is360Video").boolValue = createAs360Video;
+            }
+
+            serialized.ApplyModifiedPropertiesWithoutUndo();
+            return mediaSO;
+#else
             return null;
+#endif
         }
         
         // ==================== CSV 匯入相關工具方法 ====================
@@ -320,7 +414,24 @@ namespace ELSALIA.GallerySystem
         private ScriptableObject CreateMediaSOFromCsv(CsvMediaEntry entry,
             Dictionary<string, string> thumbnailMap)
         {
+#if UNITY_EDITOR
+            // Made as in the texture mode but without a texture (the target type and its media type),
+            // then filled from the row.
+            ScriptableObject mediaSO = CreateMediaSO("", "");
+            var serialized = new SerializedObject(mediaSO);
+            serialized.FindProperty("mediaID").stringValue = entry.key;
+            serialized.FindProperty("developRemarks").stringValue = entry.remarks;
+            serialized.FindProperty("labelNotes").stringValue = entry.labelNotes;
+            serialized.FindProperty("hasTitle").boolValue = true;
+            serialized.FindProperty("titleLocKey.mTerm").stringValue =
+                string.IsNullOrEmpty(i2CategoryPrefix) ? entry.key : i2CategoryPrefix + "/" + entry.key;
+            serialized.FindProperty("thumbnail").objectReferenceValue =
+                thumbnailMap.TryGetValue(entry.key, out string texturePath) ? LoadThumbnailSprite(texturePath) : defaultThumbnail;
+            serialized.ApplyModifiedPropertiesWithoutUndo();
+            return mediaSO;
+#else
             return null;
+#endif
         }
 
         /// <summary>
@@ -328,8 +439,119 @@ namespace ELSALIA.GallerySystem
         /// </summary>
         private Sprite LoadThumbnailSprite(string texturePath)
         {
+#if UNITY_EDITOR
+            return AssetDatabase.LoadAssetAtPath<Sprite>(texturePath);
+#else
             return null;
+#endif
         }
+
+#if UNITY_EDITOR
+        /// <summary>
+        /// 找出資料夾內的所有 Texture2D（GUID）；資料夾不存在或沒有貼圖時警告
+        /// </summary>
+        private string[] FindTextures(string folder)
+        {
+            if (string.IsNullOrEmpty(folder) || !AssetDatabase.IsValidFolder(folder))
+            {
+                Debug.LogWarning($"[MediaSOCreateTool] Folder not found: {folder}");
+                return new string[0];
+            }
+
+            string[] guids = AssetDatabase.FindAssets("t:Texture2D", new[] { folder });
+            if (guids.Length == 0)
+                Debug.LogWarning($"[MediaSOCreateTool] No textures found in {folder}");
+            return guids;
+        }
+
+        /// <summary>
+        /// 縮圖搜尋資料夾內的貼圖，以檔名（不含副檔名）為 Key
+        /// </summary>
+        private Dictionary<string, string> FindThumbnails()
+        {
+            var thumbnailMap = new Dictionary<string, string>();
+            if (string.IsNullOrEmpty(thumbnailSearchFolder))
+                return thumbnailMap;
+
+            foreach (string guid in FindTextures(thumbnailSearchFolder))
+            {
+                string texturePath = AssetDatabase.GUIDToAssetPath(guid);
+                thumbnailMap[Path.GetFileNameWithoutExtension(texturePath)] = texturePath;
+            }
+
+            return thumbnailMap;
+        }
+
+        /// <summary>
+        /// 讀取 CSV 項目；沒有 CSV 或沒有項目時警告
+        /// </summary>
+        private List<CsvMediaEntry> ReadCsvEntries()
+        {
+            if (csvFile == null)
+            {
+                Debug.LogWarning("[MediaSOCreateTool] No CSV file assigned!");
+                return new List<CsvMediaEntry>();
+            }
+
+            List<CsvMediaEntry> entries = ParseCsvFile(csvFile.text);
+            if (entries.Count == 0)
+                Debug.LogWarning($"[MediaSOCreateTool] No entries found in {csvFile.name}");
+            return entries;
+        }
+
+        /// <summary>
+        /// 輸出路徑是否會寫入（不存在，或可覆蓋／更新）
+        /// </summary>
+        private bool WillWrite(string outputPath)
+        {
+            return updateExisting || overwriteExisting || AssetDatabase.LoadAssetAtPath<ScriptableObject>(outputPath) == null;
+        }
+
+        /// <summary>
+        /// 儲存 SO：已存在時依設定更新、覆蓋或跳過；回傳是否寫入
+        /// </summary>
+        private bool SaveMediaSO(ScriptableObject mediaSO, string outputPath)
+        {
+            ScriptableObject existing = AssetDatabase.LoadAssetAtPath<ScriptableObject>(outputPath);
+            if (existing != null)
+            {
+                if (updateExisting)
+                {
+                    // The asset keeps its file and GUID, so references to it stay intact.
+                    EditorUtility.CopySerialized(mediaSO, existing);
+                    EditorUtility.SetDirty(existing);
+                    Debug.Log($"[MediaSOCreateTool] Updated: {outputPath}");
+                    return true;
+                }
+
+                if (!overwriteExisting)
+                {
+                    Debug.Log($"[MediaSOCreateTool] Skipped (exists): {outputPath}");
+                    return false;
+                }
+
+                AssetDatabase.DeleteAsset(outputPath);
+            }
+
+            EnsureFolder(Path.GetDirectoryName(outputPath).Replace('\\', '/'));
+            AssetDatabase.CreateAsset(mediaSO, outputPath);
+            Debug.Log($"[MediaSOCreateTool] Created: {outputPath}");
+            return true;
+        }
+
+        /// <summary>
+        /// 建立資料夾（含上層）
+        /// </summary>
+        private static void EnsureFolder(string folder)
+        {
+            if (AssetDatabase.IsValidFolder(folder))
+                return;
+
+            string parent = Path.GetDirectoryName(folder).Replace('\\', '/');
+            EnsureFolder(parent);
+            AssetDatabase.CreateFolder(parent, Path.GetFileName(folder));
+        }
+#endif
 
         /// <summary>
         /// Inspector 編輯時的驗證
