@@ -89,6 +89,7 @@ namespace Example
             CreateVR();
             CreateVrRoom();
             CreateMapBooths();
+            CreateMediaTool();
         }
 
         private Camera CreateWindowsRig()
