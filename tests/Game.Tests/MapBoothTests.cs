@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Example;
 using ELSALIA.GallerySystem;
+using HISPlayerAPI;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -210,8 +211,11 @@ namespace Game.Tests
             Assert.Single(stopped2D);
             Assert.False(video.video2DScreen.activeSelf);
             Assert.True(video.playButton.gameObject.activeSelf);
+            HISPlayerManager.ClipSeconds = 2f;
             video.playButton.onClick.Invoke();
-            GameEventManager.Invoke(GameEvent.Video2DEnded);
+            Play.Seconds(1f);
+            Assert.True(video.stop2DVideoButton.gameObject.activeSelf);
+            Play.Seconds(2f);
             Assert.False(video.stop2DVideoButton.gameObject.activeSelf);
 
             Play.Click("MapBooth5Gallery2OpenButton");

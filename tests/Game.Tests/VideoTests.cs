@@ -13,6 +13,7 @@ namespace Game.Tests
     {
         private const string YoutubeUrl = "https://www.youtube.com/watch?v=abcdefghijk";
         private const string Url360 = "https://media.elsalia.local/360/harbour.m3u8";
+        private const string DayUrl = "https://www.youtube.com/watch?v=ElsaliaDay3";
         private const string EnvironmentUrl = "https://media.elsalia.local/360/temple-ambience.m3u8";
 
         private static MainScene NormalPlay(bool hisPlayer360 = false, bool environmentLoop = false, float clipSeconds = 30f)
@@ -74,7 +75,7 @@ namespace Game.Tests
             int started = 0;
             scene.Player.youtubePlayer.events.OnVideoStarted.AddListener(() => started++);
 
-            Play360(YoutubeUrl);
+            Play.Click("MapBooth8DayButton");
             scene.WindowsInput.SetValue("Move", new Vector2(0f, 1f));
             scene.WindowsInput.SetValue("Look", new Vector2(20f, 0f));
             Play.Frames(1);
@@ -139,7 +140,7 @@ namespace Game.Tests
             scene.WindowsRig.transform.position = new Vector3(-2f, 0f, 1f);
             Play.Frames(1);
 
-            Play360(Url360);
+            Play.Click("MapBooth8DayButton");
             Play.Seconds(0.3f);
             Assert.Equal(1f, FadeAlpha(), 2);
             Play.Seconds(0.5f);
@@ -151,7 +152,7 @@ namespace Game.Tests
             Play.Seconds(0.6f);
             Assert.False(Play.Shown("VideoLoadingPanel"));
             Assert.Equal("Watch360Skybox", RenderSettings.skybox.name);
-            Assert.StartsWith($"stream 0 on Stream360: playing {Url360}", Stream());
+            Assert.StartsWith($"stream 0 on Stream360: playing {DayUrl}", Stream());
             Assert.Equal(0f, FadeAlpha(), 2);
 
             Press(scene);

@@ -1,5 +1,6 @@
 using System.Linq;
 using ELSALIA.GallerySystem;
+using HISPlayerAPI;
 using LightShaft.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
@@ -104,10 +105,11 @@ namespace Game.Tests
             Assert.Equal(Parade, played2D);
             Assert.True(Play.Shown("RoomMapLoading"));
             Assert.False(Play.Shown("RoomMapPreviewPicture"));
-            GameEventManager.Invoke(GameEvent.Video2DStarted);
+            HISPlayerManager.ClipSeconds = 2f;
+            Play.Seconds(1f);
             Assert.False(Play.Shown("RoomMapLoading"));
             Assert.True(Play.Shown("RoomMapScreen"));
-            GameEventManager.Invoke(GameEvent.Video2DEnded);
+            Play.Seconds(2f);
             Assert.False(Play.Shown("RoomMapScreen"));
             Assert.True(Play.Shown("RoomMapPreviewPicture"));
         }
