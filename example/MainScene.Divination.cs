@@ -77,12 +77,7 @@ namespace Example
             forwarder.startButton = startButton;
             forwarder.divinationSystem = system;
 
-            var zone = new GameObject("DivinationStartZone");
-            zone.transform.position = new Vector3(-16f, 0f, -1f);
-            var box = zone.AddComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.center = new Vector3(0f, 1f, 0f);
-            box.size = new Vector3(1.6f, 2f, 1.6f);
+            GameObject zone = Zone("DivinationStartZone", new Vector3(-16f, 0f, -1f), new Vector3(1.6f, 2f, 1.6f));
             zone.AddComponent<DivinationAutoStartTrigger>()
                 .Set("divinationSystem", system)
                 .Set("triggerOnce", false);

@@ -71,12 +71,8 @@ namespace Example
             boothObject.transform.position = position;
             var booth = boothObject.AddComponent<BoothController>();
 
-            var zone = new GameObject(prefix + "BoothZone");
-            zone.transform.SetParent(boothObject.transform, false);
-            var box = zone.AddComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.center = new Vector3(0f, 1f, 0f);
-            box.size = new Vector3(4f, 2f, 4f);
+            GameObject zone = Zone(prefix + "BoothZone", boothObject.transform.position, new Vector3(4f, 2f, 4f));
+            zone.transform.SetParent(boothObject.transform, true);
             zone.AddComponent<BoothTrigger>().boothController = booth;
 
             RectTransform canvas = Canvas(prefix + "BoothCanvas", boothObject.transform);

@@ -26,13 +26,13 @@ namespace Example
             InfoBoard("InfoGroupPointB", group.transform, new Vector3(0.6f, 0f, 0f), "Temple festivals");
             InfoBoard("InfoSinglePoint", null, new Vector3(5.5f, 1.6f, 24f), "Opera stage");
 
-            InfoZone("InfoDirectZone", new Vector3(9.25f, 0f, 21f), new Vector3(1.5f, 2f, 2f), true)
+            Zone("InfoDirectZone", new Vector3(9.25f, 0f, 21f), new Vector3(1.5f, 2f, 2f))
                 .AddComponent<InfoPopupTriggerZone>()
                 .Set("showGroupOnEnter", true)
                 .Set("targetGroup", group);
             // The gaze zone's collider is left a solid one, as a level designer may forget to tick
             // it; the zone makes it a trigger on waking, with a warning.
-            InfoZone("InfoGazeZone", new Vector3(6.5f, 0f, 21f), new Vector3(3f, 2f, 2f), false)
+            Zone("InfoGazeZone", new Vector3(6.5f, 0f, 21f), new Vector3(3f, 2f, 2f), false)
                 .AddComponent<InfoPopupTriggerZone>();
 
             var wall = new GameObject("InfoWall");
@@ -42,16 +42,6 @@ namespace Example
             wall.AddComponent<InvisibleWallController>();
         }
 
-        private static GameObject InfoZone(string name, Vector3 position, Vector3 size, bool trigger)
-        {
-            var zone = new GameObject(name);
-            zone.transform.position = position;
-            var box = zone.AddComponent<BoxCollider>();
-            box.isTrigger = trigger;
-            box.center = new Vector3(0f, 1f, 0f);
-            box.size = size;
-            return zone;
-        }
 
         /// <summary>An info point with a board-sized collider on the info layer and a hidden popup.</summary>
         private static void InfoBoard(string name, Transform parent, Vector3 position, string text)

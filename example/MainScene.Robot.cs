@@ -37,12 +37,7 @@ namespace Example
 
         private static void CreateDialogueZone(string name, Vector3 position, DialogueZoneID id, bool playOnce)
         {
-            var zone = new GameObject(name);
-            zone.transform.position = position;
-            var box = zone.AddComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.center = new Vector3(0f, 1f, 0f);
-            box.size = new Vector3(2f, 2f, 2f);
+            GameObject zone = Zone(name, position, new Vector3(2f, 2f, 2f));
 
             var indicator = new GameObject(name + "Indicator");
             indicator.transform.SetParent(zone.transform, false);

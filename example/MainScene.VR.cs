@@ -40,12 +40,7 @@ namespace Example
             resetPoint.transform.position = new Vector3(12f, 0f, -3f);
             Player.Set("vrResetPositionTarget", resetPoint.transform);
 
-            var zone = new GameObject("VRPointerZone");
-            zone.transform.position = new Vector3(12f, 0f, 2f);
-            var box = zone.AddComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.center = new Vector3(0f, 1f, 0f);
-            box.size = new Vector3(3f, 2f, 3f);
+            GameObject zone = Zone("VRPointerZone", new Vector3(12f, 0f, 2f), new Vector3(3f, 2f, 3f));
             zone.AddComponent<UIPointerTrigger>().Set("leftPointer", left).Set("rightPointer", right);
         }
 

@@ -282,12 +282,7 @@ namespace Example
         /// </summary>
         private static void CreateLanguageZone()
         {
-            var zone = new GameObject("LanguageZone");
-            zone.transform.position = new Vector3(0f, 0f, 8f);
-            var box = zone.AddComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.center = new Vector3(0f, 1f, 0f);
-            box.size = new Vector3(3f, 2f, 3f);
+            GameObject zone = Zone("LanguageZone", new Vector3(0f, 0f, 8f), new Vector3(3f, 2f, 3f));
             zone.AddComponent<LanguageSelectionTrigger>();
 
             RectTransform kiosk = Canvas("LanguageKiosk", zone.transform);
@@ -306,6 +301,18 @@ namespace Example
             group.blocksRaycasts = false;
             Panel("FadeBlack", fade).gameObject.AddComponent<Image>().color = new Color(0f, 0f, 0f, 1f);
             fade.gameObject.AddComponent<FadeCanvasController>().canvasGroup = group;
+        }
+
+        /// <summary>A box collider standing on the floor at the given point; a trigger unless told otherwise.</summary>
+        private static GameObject Zone(string name, Vector3 position, Vector3 size, bool trigger = true)
+        {
+            var zone = new GameObject(name);
+            zone.transform.position = position;
+            var box = zone.AddComponent<BoxCollider>();
+            box.isTrigger = trigger;
+            box.center = new Vector3(0f, 1f, 0f);
+            box.size = size;
+            return zone;
         }
 
         private static Text Localized(string name, Transform parent, string term)
