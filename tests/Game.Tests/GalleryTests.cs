@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using Example;
 using ELSALIA.GallerySystem;
@@ -10,27 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class GalleryTests : IDisposable
+    public class GalleryTests
     {
-        private readonly List<string> logs = new List<string>();
-
-        public GalleryTests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-        }
-
-        private void OnLog(string message, string stackTrace, LogType type)
-        {
-            logs.Add(message);
-        }
-
-        private bool Logged(string text) => logs.Any(m => m.Contains(text));
-
         private static BoothController Booth(string name) => GameObject.Find(name).GetComponent<BoothController>();
 
         private static void GoTo(MainScene scene, string name)
@@ -143,7 +122,7 @@ namespace Game.Tests
             Assert.True(Play.Shown("GalleryVideo"));
             Assert.False(Play.Shown("GalleryPhoto"));
             Play.Seconds(0.6f);
-            Assert.True(Logged("[YoutubeSimplified] Video started: https://rr1---sn-standin.googlevideo.com/videoplayback?id=ElsaliaPara"));
+            Assert.True(Play.Logged("[YoutubeSimplified] Video started: https://rr1---sn-standin.googlevideo.com/videoplayback?id=ElsaliaPara"));
 
             Play.Click("GalleryNextPhotoButton");
             Assert.Equal("Square360", SpriteOf("GalleryPhoto"));
@@ -154,7 +133,7 @@ namespace Game.Tests
             Assert.Equal("Square360", launched.name);
             Assert.Equal("https://www.youtube.com/watch?v=ElsaliaSq36", scene.Player.youtubePlayer.youtubeUrl);
             Play.Seconds(0.6f);
-            Assert.True(Logged("[YoutubePlayer] Video started"));
+            Assert.True(Play.Logged("[YoutubePlayer] Video started"));
 
             scene.WindowsInput.QueueButton("Interact");
             Play.Frames(2);
@@ -197,7 +176,7 @@ namespace Game.Tests
             Play.Frames(1);
             Assert.Equal("Gallery/Photos/Market", market.GetLoadedTexture().name);
             market.Load();
-            Assert.True(Logged("[PhotoSO] Market is already loaded"));
+            Assert.True(Play.Logged("[PhotoSO] Market is already loaded"));
             market.Unload();
             Assert.Null(market.GetLoadedTexture());
 
@@ -208,12 +187,12 @@ namespace Game.Tests
             thumbnail.Initialize(missing);
             Play.Frames(1);
             Assert.False(missing.IsLoaded);
-            Assert.True(Logged("[PhotoSO] Missing failed to load! Key: Gallery/Photos/Missing"));
-            Assert.True(Logged("[PhotoThumbnailUI] Failed to load photo!"));
+            Assert.True(Play.Logged("[PhotoSO] Missing failed to load! Key: Gallery/Photos/Missing"));
+            Assert.True(Play.Logged("[PhotoThumbnailUI] Failed to load photo!"));
             Assert.Null(thumbnail.thumbnailImage.sprite);
 
             new PhotoSO { name = "NoKey" }.Load();
-            Assert.True(Logged("[PhotoSO] NoKey addressableKey is empty, cannot load!"));
+            Assert.True(Play.Logged("[PhotoSO] NoKey addressableKey is empty, cannot load!"));
         }
 
         [Fact]
@@ -229,9 +208,9 @@ namespace Game.Tests
             Assert.Equal("Square360", films.GetMediaItemsByType(MediaType.Video360).Single().name);
             Assert.Equal("Cinema", films.GetRepresentativeThumbnail().name);
             Assert.Null(booth.GetSubTopic(2));
-            Assert.True(Logged("[BoothSO] CityMemories index 2 is out of range!"));
+            Assert.True(Play.Logged("[BoothSO] CityMemories index 2 is out of range!"));
             Assert.Null(films.GetMediaItem(3));
-            Assert.True(Logged("[SubTopicSO] Films index 3 is out of range!"));
+            Assert.True(Play.Logged("[SubTopicSO] Films index 3 is out of range!"));
             Assert.Equal("NoTitle", new BoothSO().Set("boothID", "NoTitle").GetBoothLocalizedTitle());
         }
 
@@ -250,7 +229,7 @@ namespace Game.Tests
 
             Play.Click("GalleryDisplayStreetsButton");
             Assert.Equal(DisplayMode.SingleMedia, display.CurrentMode);
-            Assert.True(Logged("[MediaDisplayController] Photo Market texture is null!"));
+            Assert.True(Play.Logged("[MediaDisplayController] Photo Market texture is null!"));
             Play.Click("GalleryDisplayNextButton");
             Play.Frames(1);
             Play.Click("GalleryDisplayPreviousButton");
@@ -269,10 +248,10 @@ namespace Game.Tests
             Play.Seconds(0.6f);
             Play.Click("GalleryDisplayPauseButton");
             Play.Seconds(3f);
-            Assert.False(Logged("[YoutubeSimplifiedRequest] Video finished"));
+            Assert.False(Play.Logged("[YoutubeSimplifiedRequest] Video finished"));
             Play.Click("GalleryDisplayResumeButton");
             Play.Seconds(2.1f);
-            Assert.True(Logged("[YoutubeSimplifiedRequest] Video finished"));
+            Assert.True(Play.Logged("[YoutubeSimplifiedRequest] Video finished"));
             Play.Click("GalleryDisplayStopButton");
             Assert.False(Play.Shown("GalleryDisplayVideo"));
 
@@ -289,16 +268,16 @@ namespace Game.Tests
             Play.Scene();
             Booth("Gallery2Booth").Set("boothData", null);
             Play.Frames(3);
-            Assert.True(Logged("[BoothController] Gallery2Booth has no BoothSO assigned!"));
+            Assert.True(Play.Logged("[BoothController] Gallery2Booth has no BoothSO assigned!"));
             Assert.Equal(1, GalleryManager.Instance.GetBoothCount());
 
             BoothController booth = Booth("GalleryBooth");
             booth.EnterSubTopic(2);
             booth.ShowGalleryPage(3);
             booth.ShowSingleMediaItem(8);
-            Assert.True(Logged("[BoothController] GalleryBooth invalid SubTopic index: 2"));
-            Assert.True(Logged("[BoothController] GalleryBooth invalid page index 3 (0..2)"));
-            Assert.True(Logged("[BoothController] GalleryBooth photoIndex 8 out of range (0..7)"));
+            Assert.True(Play.Logged("[BoothController] GalleryBooth invalid SubTopic index: 2"));
+            Assert.True(Play.Logged("[BoothController] GalleryBooth invalid page index 3 (0..2)"));
+            Assert.True(Play.Logged("[BoothController] GalleryBooth photoIndex 8 out of range (0..7)"));
             Assert.True(Play.Shown("GalleryCover"));
         }
     }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using ELSALIA.Platform;
 using ELSALIA.Utility;
 using UnityEngine;
@@ -74,26 +73,10 @@ namespace Game.Tests
         [Fact]
         public void ASolidZoneColliderIsMadeATriggerWithAWarning()
         {
-            var warnings = new List<string>();
-            Application.LogCallback onLog = (message, _, type) =>
-            {
-                if (type == LogType.Warning)
-                {
-                    warnings.Add(message);
-                }
-            };
-            Application.logMessageReceived += onLog;
-            try
-            {
-                Play.Scene();
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-            }
+            Play.Scene();
 
             Assert.True(GameObject.Find("InfoGazeZone").GetComponent<Collider>().isTrigger);
-            Assert.Contains(warnings, w => w.StartsWith("[InfoPopupTriggerZone] InfoGazeZone:"));
+            Assert.Contains(Play.Warnings(), w => w.StartsWith("[InfoPopupTriggerZone] InfoGazeZone:"));
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Example;
@@ -10,18 +9,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class MapBoothTests : IDisposable
+    public class MapBoothTests
     {
-        private readonly List<string> logs = new List<string>();
-
-        public MapBoothTests() => Application.logMessageReceived += OnLog;
-
-        public void Dispose() => Application.logMessageReceived -= OnLog;
-
-        private void OnLog(string message, string stackTrace, LogType type) => logs.Add(message);
-
-        private bool Logged(string text) => logs.Any(m => m.Contains(text));
-
         private static string TextOf(string name) => GameObject.Find(name).GetComponent<Text>().text;
 
         private static float Scrolled(string view, bool vertical = false)
@@ -185,7 +174,7 @@ namespace Game.Tests
 
             booth.Set("nightVideoUrl", " ");
             booth.PlayNightVideo();
-            Assert.True(Logged("[BoothController_8] Night video URL is empty."));
+            Assert.True(Play.Logged("[BoothController_8] Night video URL is empty."));
             Assert.Equal(2, played.Count);
         }
 
@@ -234,13 +223,13 @@ namespace Game.Tests
             Play.Frames(1);
             var card = GameObject.Find("MapMiniGalleryPhoto").GetComponent<CommonPhotoMediaPage>();
             card.Initialize(null);
-            Assert.True(Logged("[CommonPhotoMediaPage] photoSO is null"));
+            Assert.True(Play.Logged("[CommonPhotoMediaPage] photoSO is null"));
             Assert.Equal("MapGate", card.photoSO.name);
 
             var video = GameObject.Find("MapMiniGallery").GetComponentInChildren<CommonVideoMediaPage>(true);
             video.Initialize(new YouTubeVideoSO().Set("youtubeURL", ""));
             video.OnDebugPlay();
-            Assert.True(Logged("[CommonVideoMediaPage] Invalid video data, cannot play video."));
+            Assert.True(Play.Logged("[CommonVideoMediaPage] Invalid video data, cannot play video."));
             Assert.Empty(played);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -16,29 +15,15 @@ namespace Game.Tests
     /// MediaSOCreateTool's Inspector buttons, pressed on MainScene's tool over the sources the scene
     /// makes for the run (three photos in two booth folders, two key-named thumbnails, a CSV).
     /// </summary>
-    public class MediaToolTests : IDisposable
+    public class MediaToolTests
     {
-        private readonly List<string> warnings = new List<string>();
         private readonly MediaSOCreateTool tool;
 
         public MediaToolTests()
         {
             Play.Scene();
             tool = GameObject.Find("MediaSOCreateTool").GetComponent<MediaSOCreateTool>();
-            Application.logMessageReceived += OnLog;
-        }
-
-        public void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-        }
-
-        private void OnLog(string message, string stackTrace, LogType type)
-        {
-            if (type == LogType.Warning)
-            {
-                warnings.Add(message);
-            }
+            Play.Logs.Clear();
         }
 
         private int Count(string field) =>
@@ -168,7 +153,7 @@ namespace Game.Tests
                 "[MediaSOCreateTool] No textures found in Assets/MediaTool/Empty",
                 "[MediaSOCreateTool] No CSV file assigned!",
                 "[MediaSOCreateTool] No entries found in HeaderOnly"
-            }, warnings);
+            }, Play.Warnings());
             Assert.False(Directory.Exists(Path.Combine(AssetDatabase.ProjectFolder, "Assets/MediaTool/SoData")));
         }
     }

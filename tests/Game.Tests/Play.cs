@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using Example;
 using UnityEngine;
@@ -14,8 +15,17 @@ namespace Game.Tests
     /// </summary>
     public static class Play
     {
+        /// <summary>Every message logged since the scene was built (a test may clear it to watch a stretch).</summary>
+        public static readonly List<(string Message, LogType Type)> Logs = new List<(string, LogType)>();
+
+        static Play()
+        {
+            Application.logMessageReceived += (message, _, type) => Logs.Add((message, type));
+        }
+
         public static MainScene Scene(bool vr = false)
         {
+            Logs.Clear();
             Engine.Reset();
             // Listeners that a destroyed scene left on the static bus (e.g. a state exited by no
             // one) would otherwise answer the next scene's events.
@@ -57,6 +67,12 @@ namespace Game.Tests
             Assert.True(button.isActiveAndEnabled && button.interactable, name + " is not clickable");
             button.onClick.Invoke();
         }
+
+        /// <summary>Whether a message holding the text was logged.</summary>
+        public static bool Logged(string text) => Logs.Exists(l => l.Message.Contains(text));
+
+        /// <summary>The warnings logged, in order.</summary>
+        public static List<string> Warnings() => Logs.FindAll(l => l.Type == LogType.Warning).ConvertAll(l => l.Message);
 
         public static bool Shown(string name)
         {

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using ELSALIA.DivinationSystem;
 using ELSALIA.RobotGuideSystem;
 using Example;
@@ -132,26 +131,11 @@ namespace Game.Tests
         {
             MainScene scene = Play.SceneInNormalPlay();
             Robot.Set("welcomeDialogueData", null);
-            var warnings = new List<string>();
-            Application.LogCallback log = (message, stack, type) =>
-            {
-                if (type == LogType.Warning)
-                {
-                    warnings.Add(message);
-                }
-            };
-            Application.logMessageReceived += log;
-            try
-            {
-                Put(scene, new Vector3(25.5f, 0f, 2f));
-                RunUntil(State.FollowingPlayer, 2f);
-            }
-            finally
-            {
-                Application.logMessageReceived -= log;
-            }
+            Play.Logs.Clear();
+            Put(scene, new Vector3(25.5f, 0f, 2f));
+            RunUntil(State.FollowingPlayer, 2f);
 
-            Assert.Equal(new[] { "[RobotGuideSystem] Welcome dialogue data is not assigned!" }, warnings);
+            Assert.Equal(new[] { "[RobotGuideSystem] Welcome dialogue data is not assigned!" }, Play.Warnings());
             Assert.False(Play.Shown("RobotDialogueCanvas"));
         }
 

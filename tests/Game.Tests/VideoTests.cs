@@ -106,28 +106,19 @@ namespace Game.Tests
         public void APreloadedYouTubeUrlPlaysWithoutExtractingAgainAndStopVideo360EndsIt()
         {
             var scene = NormalPlay();
-            var logs = new List<string>();
-            Application.LogCallback log = (message, _, _) => logs.Add(message);
-            Application.logMessageReceived += log;
-            try
-            {
-                GameEventManager.Invoke(GameEvent.PreloadVideo360, new GameEventData(YoutubeUrl));
-                Play.Frames(1);
-                Play360(YoutubeUrl);
-                Play.Seconds(1f);
-                GameEventManager.Invoke(GameEvent.StopVideo360);
-                Assert.IsType<NormalState>(scene.Player.CurrentState);
-                Play360("https://youtu.be/zyxwvutsrqp");
-                Play.Seconds(1f);
-            }
-            finally
-            {
-                Application.logMessageReceived -= log;
-            }
+            Play.Logs.Clear();
+            GameEventManager.Invoke(GameEvent.PreloadVideo360, new GameEventData(YoutubeUrl));
+            Play.Frames(1);
+            Play360(YoutubeUrl);
+            Play.Seconds(1f);
+            GameEventManager.Invoke(GameEvent.StopVideo360);
+            Assert.IsType<NormalState>(scene.Player.CurrentState);
+            Play360("https://youtu.be/zyxwvutsrqp");
+            Play.Seconds(1f);
 
-            Assert.Contains(logs, l => l.Contains("Using preloaded direct stream URL"));
-            Assert.Contains(logs, l => l.Contains("Extracting direct stream URL"));
-            Assert.Equal(2, logs.Count(l => l.Contains("[YoutubePlayer] Video started")));
+            Assert.True(Play.Logged("Using preloaded direct stream URL"));
+            Assert.True(Play.Logged("Extracting direct stream URL"));
+            Assert.Equal(2, Play.Logs.Count(l => l.Message.Contains("[YoutubePlayer] Video started")));
         }
 
         [Fact]
