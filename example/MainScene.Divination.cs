@@ -102,13 +102,6 @@ namespace Example
             return jiao;
         }
 
-        private static Button LocalizedButton(string name, Transform parent, string term)
-        {
-            Button button = MakeButton(name, parent, "");
-            button.transform.GetChild(0).gameObject.AddComponent<Localize>().mTerm = term;
-            return button;
-        }
-
         /// <summary>A row of the count panel: the result's name and its count.</summary>
         private static Text Count(RectTransform counts, string result)
         {

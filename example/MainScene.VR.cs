@@ -1,7 +1,6 @@
 using _NORVALIA.Scripts.Utility;
 using ELSALIA.GallerySystem;
 using HurricaneVR.Framework.Core.UI;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -62,10 +61,8 @@ namespace Example
             Button up = MakeButton("VRPauseVolumeUpButton", root, "+");
             Button chinese = MakeButton("VRPauseChineseButton", root, "中文");
             Button english = MakeButton("VRPauseEnglishButton", root, "English");
-            Button resume = MakeButton("VRPauseResumeButton", root, "");
-            resume.transform.GetChild(0).gameObject.AddComponent<Localize>().mTerm = "PauseMenu/Resume";
-            Button quit = MakeButton("VRPauseQuitButton", root, "");
-            quit.transform.GetChild(0).gameObject.AddComponent<Localize>().mTerm = "PauseMenu/Quit";
+            Button resume = LocalizedButton("VRPauseResumeButton", root, "PauseMenu/Resume");
+            Button quit = LocalizedButton("VRPauseQuitButton", root, "PauseMenu/Quit");
 
             // One column of 400 x 60 rows from the top; a button's label fills it and is named after it.
             for (int i = 0; i < root.childCount; i++)

@@ -247,10 +247,8 @@ namespace Example
             Slider sensitivity = Panel("SensitivitySlider", root).gameObject.AddComponent<Slider>();
             Button chinese = MakeButton("PauseChineseButton", root, "中文");
             Button english = MakeButton("PauseEnglishButton", root, "English");
-            Button resume = MakeButton("ResumeButton", root, "");
-            resume.transform.GetChild(0).gameObject.AddComponent<Localize>().mTerm = "PauseMenu/Resume";
-            Button quit = MakeButton("QuitButton", root, "");
-            quit.transform.GetChild(0).gameObject.AddComponent<Localize>().mTerm = "PauseMenu/Quit";
+            Button resume = LocalizedButton("ResumeButton", root, "PauseMenu/Resume");
+            Button quit = LocalizedButton("QuitButton", root, "PauseMenu/Quit");
 
             var menu = canvas.gameObject.AddComponent<WindowPauseMenuListener>();
             menu.chineseButton = chinese;
@@ -349,6 +347,14 @@ namespace Example
             rect.gameObject.AddComponent<Image>();
             Label("Text", rect, text);
             return rect.gameObject.AddComponent<Button>();
+        }
+
+        /// <summary>A button whose label shows the term in the current language.</summary>
+        private static Button LocalizedButton(string name, Transform parent, string term)
+        {
+            Button button = MakeButton(name, parent, "");
+            button.transform.GetChild(0).gameObject.AddComponent<Localize>().mTerm = term;
+            return button;
         }
     }
 }
