@@ -9,14 +9,14 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        [field: SerializeField] public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 
-        public Camera worldCamera { get; set; }
+        [field: SerializeField] public Camera worldCamera { get; set; }
     }
 
     public sealed class CanvasGroup : Behaviour
     {
-        private float alphaValue = 1f;
+        [SerializeField] private float alphaValue = 1f;
 
         /// <summary>Clamped to [0, 1].</summary>
         public float alpha
@@ -25,8 +25,8 @@ namespace UnityEngine
             set => alphaValue = Mathf.Clamp01(value);
         }
 
-        public bool interactable { get; set; } = true;
+        [field: SerializeField] public bool interactable { get; set; } = true;
 
-        public bool blocksRaycasts { get; set; } = true;
+        [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
     }
 }

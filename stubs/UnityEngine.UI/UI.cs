@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.UI (uGUI): controls and graphics are plain data with listener lists; nothing is drawn.
+// The settings Unity serialises are [SerializeField], so Instantiate copies them.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -6,7 +7,7 @@ namespace UnityEngine.UI
 {
     public class Selectable : UIBehaviour
     {
-        public bool interactable { get; set; } = true;
+        [field: SerializeField] public bool interactable { get; set; } = true;
     }
 
     public class Button : Selectable
@@ -28,9 +29,9 @@ namespace UnityEngine.UI
         {
         }
 
-        private float minLimit;
-        private float maxLimit = 1f;
-        private float current;
+        [SerializeField] private float minLimit;
+        [SerializeField] private float maxLimit = 1f;
+        [SerializeField] private float current;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
@@ -83,7 +84,7 @@ namespace UnityEngine.UI
 
     public abstract class Graphic : UIBehaviour
     {
-        public virtual Color color { get; set; } = Color.white;
+        [field: SerializeField] public virtual Color color { get; set; } = Color.white;
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -92,20 +93,20 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public Sprite sprite { get; set; }
+        [field: SerializeField] public Sprite sprite { get; set; }
 
-        public bool preserveAspect { get; set; }
+        [field: SerializeField] public bool preserveAspect { get; set; }
     }
 
     public class Text : MaskableGraphic
     {
-        public virtual string text { get; set; } = "";
+        [field: SerializeField] public virtual string text { get; set; } = "";
     }
 
     /// <summary>The normalized positions are plain values (0 = left/bottom, 1 = right/top); content is not moved.</summary>
     public class ScrollRect : UIBehaviour
     {
-        public RectTransform viewport { get; set; }
+        [field: SerializeField] public RectTransform viewport { get; set; }
 
         public float horizontalNormalizedPosition { get; set; }
 

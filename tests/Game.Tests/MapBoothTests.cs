@@ -130,6 +130,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ClonedCardsKeepTheButtonLabelsOfTheirPrefab()
+        {
+            Play.SceneInNormalPlay();
+            Play.Click("MapBooth2Gallery1OpenButton");
+            Play.Frames(1);
+            CommonVideoMediaPage card = Card<CommonVideoMediaPage>("MapBooth2Gallery1");
+            Assert.Equal("MapVideoCard(Clone)", card.name);
+            Assert.Equal("▶", card.playButton.GetComponentInChildren<Text>().text);
+        }
+
+        [Fact]
         public void ScrollListsStepWithClampingCentreTheItemShowOnlyTheUsefulNavButtonAndResetToTheFirst()
         {
             Play.SceneInNormalPlay();
