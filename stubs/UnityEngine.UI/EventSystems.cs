@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.EventSystems: EventSystem tracks the current instance and its input module, and raycasts
-// the graphics of world-space canvases that have an event camera.
+// Stand-in for UnityEngine.EventSystems: EventSystem tracks the current instance and its input module, has that module
+// process once a frame in its Update, and raycasts the graphics of world-space canvases that have an event camera.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
@@ -12,6 +12,8 @@ namespace UnityEngine.EventSystems
 
     public abstract class BaseInputModule : UIBehaviour
     {
+        /// <summary>Called by the EventSystem in its Update, once a frame, while this is its current module.</summary>
+        public abstract void Process();
     }
 
     public abstract class PointerInputModule : BaseInputModule
@@ -92,6 +94,11 @@ namespace UnityEngine.EventSystems
             }
 
             raycastResults.AddRange(canvasHits.OrderBy(c => c.distance).SelectMany(c => c.hits));
+        }
+
+        private void Update()
+        {
+            currentInputModule?.Process();
         }
 
         private void OnEnable()

@@ -222,6 +222,7 @@ namespace Game.Tests
             Assert.True(Near(right.transform.position + right.transform.forward * 3f, line.GetPosition(1)));
 
             Tap(scene.LeftController, HVRButtons.Menu);
+            helper.EnableManualControl();
             Aim(scene.RightController, "VRPauseResumeButton");
             helper.TrySetUIElementFromRaycast(HVRHandSide.Right);
             Vector3 hit = right.PointerEventData.pointerCurrentRaycast.worldPosition;
@@ -231,6 +232,64 @@ namespace Game.Tests
             helper.ClearAllPointers();
             Play.Frames(1);
             Assert.True(Near(hit, line.GetPosition(1)));
+        }
+
+        [Fact]
+        public void InputModuleEndsTheActivePointersLineOnItsHitEachFrameAndClearsItOnAMiss()
+        {
+            var scene = VRSceneInNormalPlay();
+            Tap(scene.LeftController, HVRButtons.Menu);
+            HVRUIPointer right = HVRUIPointerHelper.Instance.GetPointer(HVRHandSide.Right);
+
+            Aim(scene.RightController, "VRPauseVolumeDownButton");
+            Play.Frames(1);
+            Assert.Equal("VRPauseVolumeDownButtonLabel", right.CurrentUIElement.name);
+            Assert.True(Near(right.transform.position, right.Pointer.GetPosition(0)));
+            Assert.True(Near(right.PointerEventData.pointerCurrentRaycast.worldPosition, right.Pointer.GetPosition(1)));
+
+            Aim(scene.RightController, "VRResetPoint");
+            Play.Frames(1);
+            Assert.Null(right.CurrentUIElement);
+            Assert.Null(right.PointerEventData.pointerCurrentRaycast.gameObject);
+            Assert.True(Near(right.transform.position + right.transform.forward * 3f, right.Pointer.GetPosition(1)));
+        }
+
+        [Fact]
+        public void ManualControlKeepsASelectionFromTheModuleUntilItsLastDisable()
+        {
+            var scene = VRSceneInNormalPlay();
+            Tap(scene.LeftController, HVRButtons.Menu);
+            var helper = HVRUIPointerHelper.Instance;
+            HVRUIPointer right = helper.GetPointer(HVRHandSide.Right);
+            Aim(scene.RightController, "VRPauseVolumeDownButton");
+            Play.Frames(1);
+            Vector3 end = right.Pointer.GetPosition(1);
+
+            helper.EnableManualControl();
+            helper.SetUIElement(HVRHandSide.Right, GameObject.Find("VRPauseQuitButton"));
+            Play.Seconds(1f);
+            Assert.Equal("VRPauseQuitButton", right.CurrentUIElement.name);
+            Assert.True(Near(end, right.Pointer.GetPosition(1)));
+
+            helper.DisableManualControl();
+            Play.Frames(1);
+            Assert.Equal("VRPauseVolumeDownButtonLabel", right.CurrentUIElement.name);
+        }
+
+        [Fact]
+        public void ClosingTheMenuWhileAimingAtAButtonLeavesThePointerOnNothingAndTheLineThreeMetresAhead()
+        {
+            var scene = VRSceneInNormalPlay();
+            Tap(scene.LeftController, HVRButtons.Menu);
+            HVRUIPointer right = HVRUIPointerHelper.Instance.GetPointer(HVRHandSide.Right);
+            Aim(scene.RightController, "VRPauseResumeButton");
+            Play.Frames(1);
+
+            Play.Click("VRPauseResumeButton");
+            Play.Frames(1);
+            Assert.Null(right.CurrentUIElement);
+            Assert.True(right.Pointer.enabled);
+            Assert.True(Near(right.transform.position + right.transform.forward * 3f, right.Pointer.GetPosition(1)));
         }
 
         [Fact]
