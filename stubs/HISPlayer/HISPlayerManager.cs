@@ -1,5 +1,6 @@
 // Stand-in for the HISPlayer SDK (HISPlayerAPI): a renderer that "plays" each stream's URL in game time and
-// raises the SDK callbacks on the player loop (UniTask phase), on the main thread.
+// raises the SDK callbacks on the player loop (UniTask phase), on the main thread. Its URLs are http(s) and
+// need the stand-in network (Engine.InternetReachable).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -30,7 +31,9 @@ namespace HISPlayerAPI
     /// Play opens it: PrepareSeconds of game time later EventPlaybackReady is raised, and one frame after that
     /// EventPlaybackPlay, then the position grows in game time until ClipSeconds, when EventEndOfContent is
     /// raised (nothing loops). A bad URL raises ErrorInfo (InvalidUrl) on the next frame after Play.
-    /// Buffering, end of playlist and network failure are never raised: there is no network.
+    /// When the network goes down, a stream that is opening or playing raises ErrorNetworkFailed, then
+    /// EventPlaybackStop, and is stopped; Play while the network is down raises ErrorNetworkFailed on the
+    /// next frame and does not open. Buffering and end of playlist are never raised.
     /// </summary>
     public class HISPlayerManager : MonoBehaviour
     {
@@ -75,7 +78,8 @@ namespace HISPlayerAPI
         {
             Stop,
             Pause,
-            Error
+            Error,
+            NetworkFailed
         }
 
         private class Stream
@@ -146,6 +150,16 @@ namespace HISPlayerAPI
                 {
                     s.notices.Clear();
                     s.notices.Add(Notice.Error);
+                }
+
+                return;
+            }
+
+            if (!Engine.InternetReachable)
+            {
+                if (!s.notices.Contains(Notice.NetworkFailed))
+                {
+                    s.notices.Add(Notice.NetworkFailed);
                 }
 
                 return;
@@ -344,6 +358,13 @@ namespace HISPlayerAPI
                     continue;
                 }
 
+                // The network went down under a stream that is opening or playing.
+                if (!Engine.InternetReachable && (s.phase == Phase.Preparing || s.phase == Phase.Starting || s.phase == Phase.Playing))
+                {
+                    Stop(i);
+                    s.notices.Insert(0, Notice.NetworkFailed);
+                }
+
                 Notice[] notices = s.notices.ToArray();
                 s.notices.Clear();
                 foreach (Notice notice in notices)
@@ -409,6 +430,11 @@ namespace HISPlayerAPI
                         errorType = HISPlayerError.InvalidUrl,
                         stringInfo = info
                     });
+                    break;
+                case Notice.NetworkFailed:
+                    string failure = $"Network unreachable: {s.url}";
+                    Debug.LogWarning($"[HISPlayerManager] ErrorNetworkFailed: [{index}] {failure}");
+                    ErrorNetworkFailed(new HISPlayerErrorInfo { playerIndex = index, stringInfo = failure });
                     break;
             }
         }

@@ -291,6 +291,54 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ANetworkDropStopsTheLoopWhoseRecoveryFailsUntilTheNetworkIsBack()
+        {
+            NormalPlay(environmentLoop: true);
+            var streams = GameObject.Find("VideoHisPlayer").GetComponent<HISPlayerMultiStreamController>();
+            Play.Logs.Clear();
+            Engine.InternetReachable = false;
+            Play.Seconds(8f);
+
+            Assert.Equal("", Stream());
+            Assert.Equal(StreamPlaybackState.Loading, streams.GetStreamState(0));
+            Assert.Equal(1, Play.Logs.Count(l => l.Message.Contains("PlayUrl: [0] " + EnvironmentUrl)));
+            Assert.Equal(2, Play.Logs.Count(l => l.Message.Contains("ErrorNetworkFailed: [0]")));
+
+            Engine.InternetReachable = true;
+            Play.Seconds(19f);
+            Assert.StartsWith($"stream 0 on Stream360: playing {EnvironmentUrl}", Stream());
+            long position = streams.GetStreamPosition(0);
+            Play.Seconds(1f);
+            Assert.True(streams.GetStreamPosition(0) > position);
+            Assert.Equal("Watch360Skybox", RenderSettings.skybox.name);
+        }
+
+        [Fact]
+        public void A2DVideoStoppedByADropEndsByItsStopButtonAndTheLoopAndAmbienceComeBack()
+        {
+            var scene = NormalPlay(environmentLoop: true);
+            var audio = scene.Player.GetComponent<AudioSource>();
+            Play.Click("Video2DPlayButton");
+            Play.Seconds(1f);
+            Engine.InternetReachable = false;
+            Play.Seconds(4f);
+            Assert.Equal("", Stream());
+            Assert.Equal(ActiveVideoPlayer.Flat2D, HisPlayerCentralManager.Instance.ActiveType);
+            Assert.False(audio.isPlaying);
+
+            Play.Click("Video2DStopButton");
+            Play.Frames(2);
+            Assert.Equal(ActiveVideoPlayer.None, HisPlayerCentralManager.Instance.ActiveType);
+            Assert.True(audio.isPlaying);
+            Assert.Equal("", Stream());
+
+            Engine.InternetReachable = true;
+            Play.Seconds(23f);
+            Assert.StartsWith($"stream 0 on Stream360: playing {EnvironmentUrl}", Stream());
+            Assert.True(audio.isPlaying);
+        }
+
+        [Fact]
         public void FadeRequestsTweenTheCanvasAndTheStaticFadesCompleteWhenDone()
         {
             Play.Scene();
