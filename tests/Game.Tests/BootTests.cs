@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using ELSALIA.Platform;
+using Example;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +36,24 @@ namespace Game.Tests
             Assert.IsType<VRInputProvider>(scene.Platform.InputProvider);
             Assert.Same(scene.VRRig.GetComponentInChildren<Camera>(), scene.Platform.ActiveCamera);
             Assert.IsType<IntroState>(scene.Player.CurrentState);
+        }
+
+        [Fact]
+        public void EachPlatformTurnsItsOwnObjectsOnAndTheOtherPlatformsOff()
+        {
+            var scene = Play.Scene();
+            var vrOnly = new GameObject("VROnly");
+            var windowsOnly = new GameObject("WindowsOnly");
+            scene.Platform.Set("vrOtherGameObjects", new List<GameObject> { vrOnly })
+                .Set("windowsOtherGameObjects", new List<GameObject> { windowsOnly });
+
+            scene.Platform.SetPlatformType(PlatformType.VR);
+            Assert.True(vrOnly.activeSelf);
+            Assert.False(windowsOnly.activeSelf);
+
+            scene.Platform.SetPlatformType(PlatformType.Windows);
+            Assert.False(vrOnly.activeSelf);
+            Assert.True(windowsOnly.activeSelf);
         }
     }
 }

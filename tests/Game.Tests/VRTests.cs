@@ -158,6 +158,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HisPlayer360OnVRReturnsTheVRRigToItsEntryPose()
+        {
+            var scene = VRSceneInNormalPlay();
+            scene.SetVideoOptions(hisPlayer360: true, environmentLoop: false);
+            scene.VRRig.transform.position = new Vector3(-2f, 0f, 1f);
+            Play.Frames(1);
+
+            Play.Click("MapBooth8DayButton");
+            Play.Seconds(2f);
+            Assert.IsType<HisPlayer360VideoState>(scene.Player.CurrentState);
+            Tap(scene.RightController, HVRButtons.Trigger);
+            Play.Seconds(1.2f);
+            Tap(scene.RightController, HVRButtons.Trigger);
+            Play.Seconds(2f);
+
+            Assert.IsType<NormalState>(scene.Player.CurrentState);
+            Assert.True(Near(new Vector3(-2f, 0f, 1f), scene.VRRig.transform.position));
+        }
+
+        [Fact]
         public void EnteringThePointerZoneTurnsBothPointersOnAndLeavingTurnsThemOff()
         {
             var scene = VRSceneInNormalPlay();
@@ -208,6 +228,19 @@ namespace Game.Tests
 
             helper.ClearAllPointers();
             Assert.Null(helper.GetCurrentUIElement(HVRHandSide.Left));
+        }
+
+        [Fact]
+        public void ManualControlTakenBeforeTheHelperStartsTurnsTheModuleOffAndKeepsTheSelection()
+        {
+            Play.Scene(vr: true);
+            var helper = HVRUIPointerHelper.Instance;
+            helper.EnableManualControl();
+            helper.SetUIElement(HVRHandSide.Right, GameObject.Find("VRResetPoint"));
+            Play.Frames(1);
+
+            Assert.False(HVRInputModule.Instance.enabled);
+            Assert.Equal("VRResetPoint", helper.GetCurrentUIElement(HVRHandSide.Right).name);
         }
 
         [Fact]

@@ -46,6 +46,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ThePlayerInTheAirFallsUnderGravityAndLandsOnTheFloor()
+        {
+            var scene = Play.SceneInNormalPlay();
+            scene.WindowsRig.transform.position = new Vector3(0f, 4f, 0f);
+            Play.Seconds(0.5f);
+            Assert.InRange(RigPosition(scene).y, 1f, 2f);
+
+            Play.Seconds(1f);
+            Assert.InRange(RigPosition(scene).y, -0.05f, 0.05f);
+        }
+
+        [Fact]
         public void CursorFreeModeFreesCursorAndFreezesLookOnlyInNormalState()
         {
             var scene = Play.Scene();

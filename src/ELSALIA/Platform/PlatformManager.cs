@@ -80,14 +80,13 @@ namespace ELSALIA.Platform
 
         public Transform GetCurrentRig()
         {
-            // Both branches return the Windows rig, and a missing windowsRig throws rather than
-            // returning null.
+            // Each platform returns its own rig, and a missing rig throws rather than returning null.
             switch (platformType)
             {
                 case PlatformType.Windows:
                     return windowsRig.transform;
                 default:
-                    return windowsRig.transform;
+                    return vrRig.transform;
             }
         }
 
@@ -119,8 +118,7 @@ namespace ELSALIA.Platform
 
         private void InitializePlatform()
         {
-            // The shared object lists are set the same way whatever the platform: Windows objects
-            // on, VR objects off.
+            // The shared object lists follow the platform: its own objects on, the other's off.
             EnablePlatformOtherGameObjects();
             switch (platformType)
             {
@@ -140,11 +138,11 @@ namespace ELSALIA.Platform
             // A null entry in either list throws here and stops platform initialization.
             foreach (var windowsOtherGameObject in windowsOtherGameObjects)
             {
-                windowsOtherGameObject.SetActive(true);
+                windowsOtherGameObject.SetActive(platformType == PlatformType.Windows);
             }
             foreach (var vrOtherGameObject in vrOtherGameObjects)
             {
-                vrOtherGameObject.SetActive(false);
+                vrOtherGameObject.SetActive(platformType == PlatformType.VR);
             }
         }
 

@@ -158,11 +158,8 @@ namespace ELSALIA.Platform
 
         private void GroundedCheck()
         {
-            // 地面檢測
-            Vector3 spherePosition = new Vector3(transform.position.x, transform.position.y - groundCheckDistance,
-                transform.position.z);
-            isGrounded = Physics.CheckSphere(spherePosition, characterController.radius, ~0,
-                QueryTriggerInteraction.Ignore);
+            // 地面檢測：以 CharacterController 上次 Move 是否觸地為準（球形檢測會碰到玩家自己的膠囊體）
+            isGrounded = characterController.isGrounded;
         }
 
         private void HandleMovement()

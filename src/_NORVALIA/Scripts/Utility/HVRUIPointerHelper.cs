@@ -133,6 +133,12 @@ namespace _NORVALIA.Scripts.Utility
         /// </summary>
         public void EnableManualControl()
         {
+            // A caller in the helper's first frame comes before Start, so the references are found here.
+            if (inputModule == null)
+            {
+                InitializeReferences();
+            }
+
             // Returns without counting, so a failed enable must not be paired with a
             // DisableManualControl call.
             if (inputModule == null)
@@ -296,12 +302,14 @@ namespace _NORVALIA.Scripts.Utility
 
             // Temporarily assign camera to canvases so GraphicRaycaster can work
             // GraphicRaycaster needs a valid canvas.worldCamera to raycast Screen Space Camera canvases
+            var previousCameras = new System.Collections.Generic.Dictionary<Canvas, Camera>();
             if (inputModule.UICanvases != null)
             {
                 foreach (var canvas in inputModule.UICanvases)
                 {
                     if (canvas != null)
                     {
+                        previousCameras.TryAdd(canvas, canvas.worldCamera);
                         canvas.worldCamera = pointer.Camera;
                     }
                 }
@@ -314,14 +322,14 @@ namespace _NORVALIA.Scripts.Utility
             // gameObject is null, so the check below fails.
             var raycast = FindFirstRaycast(raycasts);
 
-            // Clear camera assignment from canvases
+            // Restore each canvas's previous camera
             if (inputModule.UICanvases != null)
             {
                 foreach (var canvas in inputModule.UICanvases)
                 {
                     if (canvas != null)
                     {
-                        canvas.worldCamera = null;
+                        canvas.worldCamera = previousCameras[canvas];
                     }
                 }
             }
