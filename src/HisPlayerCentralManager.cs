@@ -186,8 +186,10 @@ public class HisPlayerCentralManager : Singleton<HisPlayerCentralManager>
         }
 
         // Captured before StopEnvironmentLoop clears the flag, because the restore-after decision
-        // below depends on the state from before this call.
-        bool wasEnvironmentLoopActive = isEnvironmentLoopActive;
+        // below depends on the state from before this call. A restore still owed to the content
+        // being replaced counts as a running loop, so a second video keeps it.
+        bool wasEnvironmentLoopActive = isEnvironmentLoopActive
+            || shouldRestoreEnvironmentLoopAfter2D || shouldRestoreEnvironmentLoopAfter360;
 
         // Order matters: StopActive cancels deferred plays and the active-loop watchdog for the
         // old content before the environment loop is stopped and the new content replaces both.
@@ -505,6 +507,15 @@ public class HisPlayerCentralManager : Singleton<HisPlayerCentralManager>
     private IEnumerator StartEnvironmentLoopDelayed()
     {
         yield return new WaitForSeconds(1f);
+        // User content started during the wait keeps the stream; the loop follows when it stops.
+        if (activeType != ActiveVideoPlayer.None)
+        {
+            wasEnvironmentLoopActiveBefore2D = true;
+            shouldRestoreEnvironmentLoopAfter2D = true;
+            shouldRestoreEnvironmentLoopAfter360 = true;
+            yield break;
+        }
+
         StartEnvironmentLoop();
     }
 

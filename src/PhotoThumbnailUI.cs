@@ -98,8 +98,14 @@ public class PhotoThumbnailUI : MonoBehaviour
             return;
         }
 
-        // A second load overwrites loadHandle without releasing the earlier one; only the last
-        // handle is released in OnDestroy.
+        // A rebound thumbnail releases its earlier load first, so only the current handle is held
+        // and released in OnDestroy; the earlier one's callback no longer sets the image.
+        if (loadHandle.IsValid())
+        {
+            loadHandle.Completed -= OnPhotoLoadCompleted;
+            Addressables.Release(loadHandle);
+        }
+
         loadHandle = Addressables.LoadAssetAsync<Sprite>(photoSO.AddressableKey);
         loadHandle.Completed += OnPhotoLoadCompleted;
     }

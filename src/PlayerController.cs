@@ -1131,7 +1131,13 @@ public class PlayerController : MonoBehaviour
         }
         // The delay uses scaled time (ignoreTimeScale is false) on the Update loop. With
         // Time.timeScale at 0 it does not complete, so the teleport and the lock never happen.
+        // A state that has been exited during a delay no longer wants either.
+        IPlayerState requestingState = currentState;
         await UniTask.Delay(waitBeforeTeleportMs, false, PlayerLoopTiming.Update);
+        if (currentState != requestingState)
+        {
+            return;
+        }
 
         TeleportToPositionSystem(spawnPoint, true);
         if (debugMode)
@@ -1142,6 +1148,10 @@ public class PlayerController : MonoBehaviour
         // The lock is applied a fixed 500 ms after the teleport, so the teleporter is still
         // enabled during that window.
         await UniTask.Delay(500, false, PlayerLoopTiming.Update);
+        if (currentState != requestingState)
+        {
+            return;
+        }
 
         // Disable VR movement via HVRPlayerController flags only.
         // Disabling the CharacterController directly desyncs hand joint tracking,
@@ -1262,15 +1272,6 @@ public class PlayerController : MonoBehaviour
                 hvrTeleporter.enabled = false;
             }
 
-            if (disableCameraTracking)
-            {
-                FreezeVRCamera();
-            }
-            else
-            {
-                UnfreezeVRCamera();
-            }
-
             // Together with the next block, this means any forced view left by a previous policy
             // is always undone first. The forced-view path restores it and then re-applies, so the
             // saved "before" pose is the player's real pose and not an earlier forced one.
@@ -1283,6 +1284,17 @@ public class PlayerController : MonoBehaviour
             {
                 RestoreForcedCameraViewIfNeeded();
                 ApplyForcedCameraView(forcedCameraTransform, forcedCameraPosition, forcedCameraRotation);
+            }
+
+            // Frozen after the view is restored or forced, so the camera is held at the pose the
+            // policy leaves and not at the one it had before.
+            if (disableCameraTracking)
+            {
+                FreezeVRCamera();
+            }
+            else
+            {
+                UnfreezeVRCamera();
             }
         }
 

@@ -293,6 +293,43 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DivinationWithAForcedViewHoldsTheCameraAtThatView()
+        {
+            var scene = VRSceneInNormalPlay();
+            GameObject.Find("DivinationSystem").GetComponent<ELSALIA.DivinationSystem.DivinationSystem>()
+                .Set("useForcedCameraView", true)
+                .Set("forcedCameraPosition", new Vector3(0f, 2f, 1f))
+                .Set("forcedCameraRotation", new Vector3(0f, 90f, 0f));
+            Transform head = scene.Platform.ActiveCamera.transform;
+
+            Play.Click("DivinationStartButton");
+            Play.Frames(2);
+
+            Assert.IsType<DivinationState>(scene.Player.CurrentState);
+            Assert.True(Near(new Vector3(0f, 2f, 1f), head.position));
+            Assert.Equal(90f, head.eulerAngles.y, 1);
+        }
+
+        [Fact]
+        public void LeavingTheIntroBeforeItsVRTeleportLeavesThePlayerFreeToMove()
+        {
+            var scene = Play.Scene(vr: true);
+            scene.Player.introState.Set("vrSpawnPoint", GameObject.Find("VRResetPoint").transform);
+            var rig = scene.VRRig.GetComponent<HVRPlayerController>();
+            Play.Frames(1);
+            Tap(scene.RightController, HVRButtons.Trigger);
+            Tap(scene.RightController, HVRButtons.Trigger);
+            Play.Click("EnglishButton");
+            Play.Seconds(1.05f);
+            Tap(scene.RightController, HVRButtons.Trigger);
+            Assert.IsType<NormalState>(scene.Player.CurrentState);
+
+            Play.Seconds(1f);
+            Assert.True(rig.MovementEnabled);
+            Assert.True(scene.VRRig.GetComponent<HVRTeleporter>().enabled);
+        }
+
+        [Fact]
         public void HeadLockedPauseMenuStaysInFrontOfTheHeadsetAsTheHeadTurns()
         {
             var scene = Play.Scene(vr: true);

@@ -291,6 +291,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheEnvironmentLoopComesBackAfterASecondVideoStartedBeforeTheFirstEnded()
+        {
+            NormalPlay(environmentLoop: true);
+            Play.Click("Video2DPlayButton");
+            Play.Seconds(1f);
+            Play.Click("OperaVideo1Button");
+            Play.Seconds(3f);
+            Assert.Contains("act1.mp4", Stream());
+
+            Play.Click("Video2DStopButton");
+            Play.Seconds(1f);
+            Assert.StartsWith($"stream 0 on Stream360: playing {EnvironmentUrl}", Stream());
+            Assert.Equal("Watch360Skybox", RenderSettings.skybox.name);
+        }
+
+        [Fact]
         public void ANetworkDropStopsTheLoopWhoseRecoveryFailsUntilTheNetworkIsBack()
         {
             NormalPlay(environmentLoop: true);
