@@ -15,10 +15,10 @@ public class ConfirmStopVideo360CanvasListener : MonoBehaviour
     /// 訂閱事件
     /// Subscribe to events
     /// </summary>
-    private void OnEnable()
+    private void Awake()
     {
-        // The subscriptions last only while this object is enabled; if confirmRoot is unset,
-        // hiding disables this object and it stops listening, so it cannot show itself again.
+        // The subscriptions last for this component's life; if confirmRoot is unset, hiding
+        // disables this object but it keeps listening, so it can show itself again.
         GameEventManager.AddListener(GameEvent.TryStopVideo360, OnTryStopVideo360);
         GameEventManager.AddListener(GameEvent.ConfirmStopVideo360, OnHide);
         GameEventManager.AddListener(GameEvent.CancelStopVideo360, OnHide);
@@ -29,7 +29,7 @@ public class ConfirmStopVideo360CanvasListener : MonoBehaviour
     /// 取消訂閱事件
     /// Unsubscribe events
     /// </summary>
-    private void OnDisable()
+    private void OnDestroy()
     {
         GameEventManager.RemoveListener(GameEvent.TryStopVideo360, OnTryStopVideo360);
         GameEventManager.RemoveListener(GameEvent.ConfirmStopVideo360, OnHide);

@@ -8,15 +8,15 @@ public class NetworkWarningCanvasListener : MonoBehaviour
     [SerializeField]
     private GameObject warningRoot;
 
-    private void OnEnable()
+    private void Awake()
     {
         GameEventManager.AddListener(GameEvent.InternetReachabilityChanged, OnInternetReachabilityChanged);
         // Asks for the current reachability right after subscribing, so the warning is correct
-        // even if the state changed while disabled.
+        // from the start.
         GameEventManager.Invoke(GameEvent.InternetReachabilitySyncRequested);
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         GameEventManager.RemoveListener(GameEvent.InternetReachabilityChanged, OnInternetReachabilityChanged);
     }

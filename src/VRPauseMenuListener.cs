@@ -35,7 +35,7 @@ public class VRPauseMenuListener : MonoBehaviour
         GameManager.EnsureInstance();
     }
 
-    private void OnEnable()
+    private void Awake()
     {
         GameEventManager.AddListener(GameEvent.OpenWindowPauseMenu, OnOpenWindowPauseMenu);
         GameEventManager.AddListener(GameEvent.CloseWindowPauseMenu, OnCloseWindowPauseMenu);
@@ -86,7 +86,7 @@ public class VRPauseMenuListener : MonoBehaviour
         GameEventManager.Invoke(GameEvent.MasterVolumeSyncRequested);
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         GameEventManager.RemoveListener(GameEvent.OpenWindowPauseMenu, OnOpenWindowPauseMenu);
         GameEventManager.RemoveListener(GameEvent.CloseWindowPauseMenu, OnCloseWindowPauseMenu);
@@ -128,8 +128,6 @@ public class VRPauseMenuListener : MonoBehaviour
         }
 
         SetPointerActive(false);
-        // Cleared so the next enable reads the real active state instead of skipping a SetVisible
-        // that matches a stale flag.
         isMenuVisible = false;
     }
 

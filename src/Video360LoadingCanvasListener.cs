@@ -9,7 +9,7 @@ public class Video360LoadingCanvasListener : MonoBehaviour
     [SerializeField]
     private GameObject loadingRoot;
 
-    private void OnEnable()
+    private void Awake()
     {
         GameEventManager.AddListener(GameEvent.Video360LoadingStart, OnLoadingStart);
         GameEventManager.AddListener(GameEvent.Video360LoadingEnd, OnLoadingEnd);
@@ -18,7 +18,7 @@ public class Video360LoadingCanvasListener : MonoBehaviour
         GameEventManager.AddListener(GameEvent.StopVideo360, OnStopVideo360);
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         GameEventManager.RemoveListener(GameEvent.Video360LoadingStart, OnLoadingStart);
         GameEventManager.RemoveListener(GameEvent.Video360LoadingEnd, OnLoadingEnd);
@@ -32,8 +32,8 @@ public class Video360LoadingCanvasListener : MonoBehaviour
     private void OnStopVideo360(GameEventData _) => SetVisible(false);
 
     /// <summary>
-    /// Falls back to this object when loadingRoot is empty; then deactivating it also calls
-    /// OnDisable, which removes the listeners until the object is enabled again.
+    /// Falls back to this object when loadingRoot is empty; the listeners stay subscribed while
+    /// it is deactivated.
     /// </summary>
     private void SetVisible(bool visible)
     {

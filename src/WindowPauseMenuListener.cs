@@ -23,7 +23,7 @@ public class WindowPauseMenuListener : MonoBehaviour
     {
         GameManager.EnsureInstance();
     }
-    private void OnEnable()
+    private void Awake()
     {
         GameEventManager.AddListener(GameEvent.OpenWindowPauseMenu, OnOpenWindowPauseMenu);
         GameEventManager.AddListener(GameEvent.CloseWindowPauseMenu, OnCloseWindowPauseMenu);
@@ -70,7 +70,7 @@ public class WindowPauseMenuListener : MonoBehaviour
         GameEventManager.Invoke(GameEvent.MouseSensitivitySyncRequested);
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         GameEventManager.RemoveListener(GameEvent.OpenWindowPauseMenu, OnOpenWindowPauseMenu);
         GameEventManager.RemoveListener(GameEvent.CloseWindowPauseMenu, OnCloseWindowPauseMenu);

@@ -97,6 +97,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithNoRootTheVRPauseMenuCanvasHidesItselfAndShowsAgain()
+        {
+            var scene = VRSceneInNormalPlay();
+            GameObject.Find("VRPauseMenuCanvas").GetComponent<VRPauseMenuListener>().Set("pauseMenuRoot", null);
+            Tap(scene.LeftController, HVRButtons.Menu);
+            Tap(scene.LeftController, HVRButtons.Menu);
+            Assert.False(Play.Shown("VRPauseMenuCanvas"));
+            Tap(scene.LeftController, HVRButtons.Menu);
+            Assert.True(Play.Shown("VRPauseMenuCanvas"));
+        }
+
+        [Fact]
         public void HoldingRightSecondaryFadesMovesTheRigToTheTargetAndRestoresTheLocks()
         {
             var scene = VRSceneInNormalPlay();

@@ -189,6 +189,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithNoRootTheLoadingAndStopCanvasesHideThemselvesAndShowAgainForTheNextVideo()
+        {
+            var scene = NormalPlay(hisPlayer360: true);
+            GameObject.Find("VideoLoadingCanvas").GetComponent<Video360LoadingCanvasListener>().Set("loadingRoot", null);
+            GameObject.Find("VideoConfirmStopCanvas").GetComponent<ConfirmStopVideo360CanvasListener>().Set("confirmRoot", null);
+            Play360(Url360);
+            Play.Seconds(2f);
+            Press(scene);
+            Play.Seconds(1.2f);
+            Press(scene);
+            Play.Seconds(1f);
+            Assert.False(Play.Shown("VideoLoadingCanvas"));
+            Assert.False(Play.Shown("VideoConfirmStopCanvas"));
+
+            Play360(Url360);
+            Play.Seconds(0.9f);
+            Assert.True(Play.Shown("VideoLoadingCanvas"));
+            Play.Seconds(1.1f);
+            Press(scene);
+            Assert.True(Play.Shown("VideoConfirmStopCanvas"));
+        }
+
+        [Fact]
         public void At360EndTheStateStopsByItselfUnlessTheAssetLoops()
         {
             var scene = NormalPlay(hisPlayer360: true, clipSeconds: 3f);

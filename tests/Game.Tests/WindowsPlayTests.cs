@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ELSALIA.Platform;
+using Example;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -177,13 +178,39 @@ namespace Game.Tests
             Play.Frames(1);
             Assert.True(Play.Shown("NetworkWarning"));
 
-            // The change happens while the listener is off; enabling it asks for the current state.
+            // The change happens while the canvas is off; the listener still hears it, so the
+            // warning is right when the canvas is enabled again.
             GameObject canvas = GameObject.Find("NetworkWarningCanvas");
             canvas.SetActive(false);
             Engine.InternetReachable = true;
             Play.Frames(1);
             canvas.SetActive(true);
             Assert.False(Play.Shown("NetworkWarning"));
+        }
+
+        [Fact]
+        public void WithNoRootThePauseMenuAndNetworkWarningCanvasesHideThemselvesAndShowAgain()
+        {
+            var scene = Play.SceneInNormalPlay();
+            GameObject.Find("PauseMenuCanvas").GetComponent<WindowPauseMenuListener>().Set("pauseMenuRoot", null);
+            GameObject.Find("NetworkWarningCanvas").GetComponent<NetworkWarningCanvasListener>().Set("warningRoot", null);
+            scene.WindowsInput.QueueButton("Esc");
+            Play.Frames(1);
+            scene.WindowsInput.QueueButton("Esc");
+            Play.Frames(3);
+            Assert.False(Play.Shown("PauseMenuCanvas"));
+            scene.WindowsInput.QueueButton("Esc");
+            Play.Frames(1);
+            Assert.True(Play.Shown("PauseMenuCanvas"));
+
+            Engine.InternetReachable = false;
+            Play.Frames(1);
+            Engine.InternetReachable = true;
+            Play.Frames(1);
+            Assert.False(Play.Shown("NetworkWarningCanvas"));
+            Engine.InternetReachable = false;
+            Play.Frames(1);
+            Assert.True(Play.Shown("NetworkWarningCanvas"));
         }
 
         [Fact]
