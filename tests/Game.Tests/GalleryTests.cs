@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Example;
 using ELSALIA.GallerySystem;
@@ -104,6 +105,24 @@ namespace Game.Tests
             Play.Click("GalleryReturnButton");
             Assert.True(Play.Shown("GalleryCover"));
             Assert.False(Play.Shown("GalleryReturnButton"));
+        }
+
+        [Fact]
+        public void ASubTopicFollowedByAnEmptyOneKeepsItsPagesAndPhotoButtons()
+        {
+            var scene = Play.Scene();
+            Booth("GalleryBooth").BoothData.SubTopics.Insert(1, new SubTopicSO { name = "Empty", subTopicID = "Empty" }
+                .Set("mediaItems", new List<MediaItemBaseSO>()));
+            Play.Frames(5);
+            GoTo(scene, "GalleryBooth");
+            Play.Click("GallerySubTopicCard1");
+
+            Play.Click("GalleryNextPageButton");
+            Assert.Equal(new[] { "石橋" }, Titles("GalleryGrid"));
+            Play.Click("GalleryNextPageButton");
+            Assert.Equal("早市", Titles("GalleryGrid")[0]);
+            Thumbnails("GalleryGrid")[0].selectButton.onClick.Invoke();
+            Assert.True(Play.Shown("GalleryNextPhotoButton"));
         }
 
         [Fact]

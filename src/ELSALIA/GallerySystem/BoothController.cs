@@ -331,8 +331,8 @@ namespace ELSALIA.GallerySystem
                     // Waits one frame after each page is created, so building a large booth is
                     // spread over several frames. Until the loop finishes, galleryPageControllers
                     // and the index lists hold only part of the booth, and navigation that runs
-                    // during that time sees fewer pages.
-                    await UniTask.DelayFrame(1);
+                    // during that time sees fewer pages. Destroying the booth cancels the wait.
+                    await UniTask.DelayFrame(1, cancellationToken: this.GetCancellationTokenOnDestroy());
                 }
             }
 
@@ -391,7 +391,7 @@ namespace ELSALIA.GallerySystem
                     Debug.Log($"[BoothController] Created SubTopic page {pageIndex + 1}/{pageCount} with {pageSubTopics.Length} SubTopics");
                 }
 
-                await UniTask.DelayFrame(1);
+                await UniTask.DelayFrame(1, cancellationToken: this.GetCancellationTokenOnDestroy());
             }
         }
         
@@ -735,6 +735,9 @@ namespace ELSALIA.GallerySystem
         private void ShowSubTopicSelectionMode()
         {
             currentViewState = BoothViewState.SubTopicSelection;
+            // The selection browses no SubTopic, so one left open (e.g. by leaving the booth)
+            // no longer steers the page buttons.
+            currentSubTopicIndex = -1;
 
             // 调整UI可见性
             if (subTopicGridUI != null) subTopicGridUI.SetActive(true);
@@ -1009,9 +1012,10 @@ namespace ELSALIA.GallerySystem
                     int startMedia = currentSubTopicIndex < subTopicFirstMediaIndices.Count
                         ? subTopicFirstMediaIndices[currentSubTopicIndex]
                         : 0;
-                    int endMedia = currentSubTopicIndex + 1 < subTopicFirstMediaIndices.Count
-                        ? subTopicFirstMediaIndices[currentSubTopicIndex + 1] - 1
-                        : allMediaItems.Count - 1;
+                    // Ends before the first media of the next SubTopic that has media, as the
+                    // page range does; empty ones (-1) are skipped.
+                    int nextFirstMedia = subTopicFirstMediaIndices.Skip(currentSubTopicIndex + 1).FirstOrDefault(i => i >= 0);
+                    int endMedia = nextFirstMedia > 0 ? nextFirstMedia - 1 : allMediaItems.Count - 1;
                     int mediaCount = endMedia - startMedia + 1;
                     showPhotoButtons = mediaCount > 1;
                 }
@@ -1265,11 +1269,11 @@ namespace ELSALIA.GallerySystem
             // 计算结束页面：下一个 SubTopic 起始页的前一个，或最后一页
             if (subTopicIndex + 1 < subTopicFirstPageIndices.Count)
             {
-                int nextFirst = subTopicFirstPageIndices[subTopicIndex + 1];
-                // The end of this SubTopic's range is one before the next SubTopic's first page.
-                // If the next SubTopic is empty (-1), or its first page is 0, the range instead
-                // runs to the last page of the whole gallery. Example: first pages [0, -1, 3] make
-                // SubTopic 0 cover pages 0 to the last page, not 0 to 2.
+                // The end of this SubTopic's range is one before the first page of the next
+                // SubTopic that has pages; empty ones (-1) are skipped. When none follows, 0 is
+                // read and the range runs to the last page of the gallery. Example: first pages
+                // [0, -1, 3] make SubTopic 0 cover pages 0 to 2.
+                int nextFirst = subTopicFirstPageIndices.Skip(subTopicIndex + 1).FirstOrDefault(i => i >= 0);
                 currentSubTopicPageEndIndex = nextFirst > 0 ? nextFirst - 1 : galleryPageControllers.Count - 1;
             }
             else

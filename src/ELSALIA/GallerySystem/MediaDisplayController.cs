@@ -487,7 +487,9 @@ namespace ELSALIA.GallerySystem
             if (photoDisplayImage != null && currentMediaType == MediaType.Photo)
             {
                 // Clearing the sprite drops the image's reference before the item unloads its
-                // texture.
+                // texture; the sprite DisplayPhoto created for the shown photo is destroyed.
+                if (currentMediaItem != null)
+                    Destroy(photoDisplayImage.sprite);
                 photoDisplayImage.sprite = null;
             }
             

@@ -274,8 +274,7 @@ namespace ELSALIA.GallerySystem
         private List<CsvMediaEntry> ParseCsvFile(string csvText)
         {
             var entries = new List<CsvMediaEntry>();
-            // Splitting on '\n' means a quoted field with an embedded newline is broken into two
-            // rows.
+            // Split on '\n'; a quoted field with an embedded newline is joined back below.
             string[] lines = csvText.Split('\n');
 
             // 從索引 1 開始跳過標題行
@@ -283,6 +282,12 @@ namespace ELSALIA.GallerySystem
             {
                 // Strips the '\r' left behind by CRLF line endings, as well as surrounding spaces.
                 string line = lines[i].Trim('\r', ' ');
+                // An odd number of quotes leaves a quoted field open, so the next line belongs to
+                // the same record.
+                while (line.Split('"').Length % 2 == 0 && i + 1 < lines.Length)
+                {
+                    line += "\n" + lines[++i].TrimEnd('\r');
+                }
                 if (string.IsNullOrEmpty(line))
                     continue;
 

@@ -37,7 +37,14 @@ namespace ELSALIA.GallerySystem
             }
 
             // Loading is asynchronous, and isLoaded stays false until OnLoadCompleted succeeds.
-            // Calling Load again before then starts a second load and overwrites the handle.
+            // A load still pending is left to finish; the handle of a failed one is released
+            // before the retry replaces it.
+            if (loadHandle.IsValid())
+            {
+                if (loadHandle.Status == AsyncOperationStatus.None)
+                    return;
+                Addressables.Release(loadHandle);
+            }
             loadHandle = Addressables.LoadAssetAsync<Texture2D>(addressableKey);
             loadHandle.Completed += OnLoadCompleted;
         }

@@ -71,6 +71,11 @@ namespace ELSALIA.GallerySystem
                 thumbnailImage.preserveAspect = true;
                 thumbnailImage.gameObject.SetActive(true);
             }
+            else if (thumbnailImage != null)
+            {
+                // A reused slot drops the previous sub-topic's sprite.
+                thumbnailImage.sprite = null;
+            }
         }
 
         /// <summary>
