@@ -127,6 +127,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AZoneEnteredWhileTheRobotReturnsToFollowStillGetsItsDialogue()
+        {
+            MainScene scene = Play.SceneInNormalPlay();
+            Enter(scene, "RobotZone2");
+            RunUntil(State.ReturningToFollow);
+
+            Enter(scene, "RobotZone1");
+            Assert.Equal(State.FlyingToDialogueZone, Robot.CurrentState);
+            RunUntil(State.PlayingZoneDialogue);
+            Assert.Equal("This is the first exhibition zone.", Said);
+        }
+
+        [Fact]
         public void WithoutWelcomeDataTheRobotWarnsAndFollows()
         {
             MainScene scene = Play.SceneInNormalPlay();

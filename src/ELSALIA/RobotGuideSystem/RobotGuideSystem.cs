@@ -557,7 +557,8 @@ namespace ELSALIA.RobotGuideSystem
                 ? flyingToWelcomeProfile
                 : flyingToZoneProfile;
             
-            while (true)
+            // The flight stops as soon as the state leaves both flight states.
+            while (CurrentState == RobotGuideState.FlyingToWelcomePlayer || CurrentState == RobotGuideState.FlyingToDialogueZone)
             {
                 // 核心邏輯：每幀重新計算目標位置（而非追逐固定點）
                 Vector3 targetPosition = CalculatePlayerFrontPosition();
@@ -609,9 +610,10 @@ namespace ELSALIA.RobotGuideSystem
                 // 應用朝向 Y 軸
                 LookAtPlayerYAxisOnlySmooth(profile.rotateSpeed);
                 
-                // 等待下一幀
-                await UniTask.Yield();
+                // 等待下一幀（物件銷毀時取消）
+                await UniTask.Yield(this.GetCancellationTokenOnDestroy());
             }
+            isMoving = false;
         }
         
         /// <summary>
@@ -782,7 +784,8 @@ namespace ELSALIA.RobotGuideSystem
             float elapsed = 0f;
 
             Vector3 startPosition = this.transform.position;
-            while (elapsed < duration)
+            // The return stops when the state leaves ReturningToFollow, e.g. for a zone flight.
+            while (elapsed < duration && CurrentState == RobotGuideState.ReturningToFollow)
             {
                 elapsed += Time.deltaTime;
                 float t = elapsed / duration;
@@ -790,16 +793,19 @@ namespace ELSALIA.RobotGuideSystem
                 // The step is measured from the live position, so a step shortened by a collision
                 // is made up on later frames.
                 MoveByDelta(interpolatedPosition - this.transform.position);
-                await UniTask.Yield();
+                await UniTask.Yield(this.GetCancellationTokenOnDestroy());
             }
-            // The final snap places the robot exactly on the target after the last partial frame
-            // or any collision shortfall.
-            TeleportTo(targetPosition);
-            
             isMoving = false;
-            // The return always ends in FollowingIdle. If the player has moved away by then, that
-            // state switches to FollowingPlayer on its next update.
-            CurrentState = RobotGuideState.FollowingIdle;
+            // A state set during the return, e.g. a zone flight, is left as it is.
+            if (CurrentState == RobotGuideState.ReturningToFollow)
+            {
+                // The final snap places the robot exactly on the target after the last partial
+                // frame or any collision shortfall.
+                TeleportTo(targetPosition);
+                // The return ends in FollowingIdle. If the player has moved away by then, that
+                // state switches to FollowingPlayer on its next update.
+                CurrentState = RobotGuideState.FollowingIdle;
+            }
         }
         
         /// <summary>
@@ -1147,14 +1153,6 @@ namespace ELSALIA.RobotGuideSystem
             if (CurrentState == RobotGuideState.PlayingWelcomeDialogue || CurrentState == RobotGuideState.PlayingZoneDialogue)
             {
                 StopCurrentDialogue();
-            }
-            
-            // 僅在首次播放時標記區域對話為已播放
-            if (!allowReplay)
-            {
-                // Without replay the zone is marked as played on trigger, before anything plays.
-                // An interrupted first play therefore still counts as played for later triggers.
-                playedZones[zoneID] = true;
             }
             
             // 記錄當前區域對話數據，並標記是否需要在完成時標記 playedZones
