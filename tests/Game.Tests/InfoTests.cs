@@ -33,6 +33,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ADirectZoneHidesTheGroupOnlyWhenThePlayersLastColliderLeaves()
+        {
+            var scene = Play.Scene();
+            var hand = new GameObject("PlayerHand") { tag = "Player" };
+            hand.transform.SetParent(scene.WindowsRig.transform, false);
+            hand.transform.localPosition = new Vector3(0f, 1f, 1.5f);
+            hand.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.2f);
+            hand.AddComponent<Rigidbody>().isKinematic = true;
+            GoTo(scene, "InfoDirectZone");
+            Assert.True(Play.Shown("InfoGroupPopupA"));
+
+            scene.WindowsRig.transform.position = new Vector3(9.25f, 0f, 19.2f);
+            Play.Frames(1);
+            Assert.True(Play.Shown("InfoGroupPopupA"));
+
+            scene.WindowsRig.transform.position = new Vector3(9.25f, 0f, 18f);
+            Play.Frames(1);
+            Assert.False(Play.Shown("InfoGroupPopupA"));
+        }
+
+        [Fact]
         public void InGazeZoneAPointShowsAfterTheDwellAndHidesWhenLookingAwayButNotOutsideTheZone()
         {
             var scene = Play.Scene();

@@ -62,6 +62,15 @@ namespace ELSALIA.InfoPopupSystem
             
         }
 
+        private void OnEnable()
+        {
+            // A detector enabled again while zones are still registered resumes its detection.
+            if (activeZones.Count > 0)
+            {
+                SubscribeToUpdate();
+            }
+        }
+
         private void OnDisable()
         {
             UnsubscribeFromUpdate();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace ELSALIA.InfoPopupSystem
@@ -17,7 +18,11 @@ namespace ELSALIA.InfoPopupSystem
 
         [SerializeField] private bool debugMode;
 
-        private bool isPlayerInside;
+        /// <summary>
+        /// The player's colliders now inside; a player with several colliders is inside until the
+        /// last of them leaves.
+        /// </summary>
+        private readonly HashSet<Collider> playerCollidersInside = new HashSet<Collider>();
 
         private void Awake()
         {
@@ -41,11 +46,9 @@ namespace ELSALIA.InfoPopupSystem
         private void OnTriggerEnter(Collider other)
         {
             if (!other.CompareTag("Player")) return;
-            // Guards against duplicate enters, e.g. from a player with several colliders, so the
-            // group is not shown or the zone registered twice.
-            if (isPlayerInside) return;
-
-            isPlayerInside = true;
+            // Only the first of the player's colliders to enter shows the group or registers the
+            // zone, so neither happens twice.
+            if (!playerCollidersInside.Add(other) || playerCollidersInside.Count > 1) return;
 
             if (debugMode)
                 Debug.Log($"[InfoPopupTriggerZone] Player entered: {name}");
@@ -67,10 +70,8 @@ namespace ELSALIA.InfoPopupSystem
         {
             if (!other.CompareTag("Player")) return;
             // Ignores an exit without a matching enter, so an unregister is never sent for a zone
-            // that was not registered.
-            if (!isPlayerInside) return;
-
-            isPlayerInside = false;
+            // that was not registered, and acts only when the last of the player's colliders leaves.
+            if (!playerCollidersInside.Remove(other) || playerCollidersInside.Count > 0) return;
 
             if (debugMode)
                 Debug.Log($"[InfoPopupTriggerZone] Player exited: {name}");
