@@ -491,7 +491,9 @@ namespace ELSALIA.DivinationSystem
                 SetJiaoControllerSettings(jiao1Controller);
                 SetJiaoControllerSettings(jiao2Controller);
 
-                // 訂閱筊停止事件
+                // 訂閱筊停止事件（先移除上一回合的訂閱，避免重複）
+                jiao1Controller.OnStopped -= OnJiaoStopped;
+                jiao2Controller.OnStopped -= OnJiaoStopped;
                 jiao1Controller.OnStopped += OnJiaoStopped;
                 jiao2Controller.OnStopped += OnJiaoStopped;
 
@@ -1451,8 +1453,8 @@ namespace ELSALIA.DivinationSystem
         private void UpdateState()
         {
             // This runs every frame. StartGame moves at once to Teleporting in the async call, so
-            // it is dispatched only once. CheckingRound likewise leaves the state after its first
-            // await or at once.
+            // it is dispatched only once. CheckingRound starts a task on each frame until the first
+            // leaves the state after its 500 ms wait (or at once after the last round).
             switch (CurrentState)
             {
                 case DivinationGameState.StartGame:
@@ -1666,7 +1668,12 @@ namespace ELSALIA.DivinationSystem
             {
                 // 準備下一輪筊
                 await ResetJiaoForNextRound();
-                CurrentState = DivinationGameState.WaitingForJiaoPickup;
+                // Update starts this task on every frame of the wait, so only the first to finish
+                // moves on while the state is still CheckingRound.
+                if (CurrentState == DivinationGameState.CheckingRound)
+                {
+                    CurrentState = DivinationGameState.WaitingForJiaoPickup;
+                }
             }
         }
 
@@ -1874,8 +1881,8 @@ namespace ELSALIA.DivinationSystem
             // 取消事件訂閱（防止重複訂閱導致多次觸發）
             if (jiao1Controller != null)
             {
-                // SpawnJiaoToHand subscribes on every pickup, so each reset must unsubscribe.
-                // Otherwise a later round would receive repeated stop callbacks.
+                // SpawnJiaoToHand subscribes again on every pickup, so each reset unsubscribes.
+                // Otherwise the idle blocks would still report their stops to the system.
                 jiao1Controller.OnStopped -= OnJiaoStopped;
             }
             if (jiao2Controller != null)
