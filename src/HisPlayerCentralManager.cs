@@ -507,12 +507,13 @@ public class HisPlayerCentralManager : Singleton<HisPlayerCentralManager>
     private IEnumerator StartEnvironmentLoopDelayed()
     {
         yield return new WaitForSeconds(1f);
-        // User content started during the wait keeps the stream; the loop follows when it stops.
+        // User content started during the wait keeps the stream; the loop follows when it stops,
+        // through the one restore path of that content's type.
         if (activeType != ActiveVideoPlayer.None)
         {
-            wasEnvironmentLoopActiveBefore2D = true;
-            shouldRestoreEnvironmentLoopAfter2D = true;
-            shouldRestoreEnvironmentLoopAfter360 = true;
+            wasEnvironmentLoopActiveBefore2D = !activeContentIs360;
+            shouldRestoreEnvironmentLoopAfter2D = !activeContentIs360;
+            shouldRestoreEnvironmentLoopAfter360 = activeContentIs360;
             yield break;
         }
 
