@@ -364,24 +364,23 @@ namespace ELSALIA.GallerySystem
                 return;
             }
 
-            // 过滤出有效的 SubTopic
-            var validSubTopics = boothData.SubTopics.Where(s => s != null).ToList();
-            // Four SubTopics per selection page, rounding up: 6 valid SubTopics give 2 pages.
-            int pageCount = Mathf.CeilToInt(validSubTopics.Count / 4f);
+            // Null SubTopics are kept (the page hides their slots), so each card reports the
+            // index that subTopicFirstPageIndices and EnterSubTopic use.
+            var subTopics = boothData.SubTopics.ToList();
+            // Four SubTopics per selection page, rounding up: 6 SubTopics give 2 pages.
+            int pageCount = Mathf.CeilToInt(subTopics.Count / 4f);
 
             for (int pageIndex = 0; pageIndex < pageCount; pageIndex++)
             {
-                var pageSubTopics = validSubTopics
+                var pageSubTopics = subTopics
                     .Skip(pageIndex * 4)
                     .Take(4)
                     .ToArray();
 
                 GameObject pageGameObject = Instantiate(subTopicPagePrefab, subTopicPageContainer);
                 var pageController = pageGameObject.GetComponent<SubTopicGalleryPageController>();
-                // pageIndex * 4 is the position of this page's first entry within validSubTopics.
-                // Example: page 2 starts at 8. Nulls have been removed from validSubTopics, so
-                // after a null SubTopic this position no longer matches the index used by
-                // subTopicFirstPageIndices, which keeps nulls as -1.
+                // pageIndex * 4 is the index of this page's first entry in boothData.SubTopics.
+                // Example: page 2 starts at 8.
                 pageController.Initialize(pageSubTopics, pageIndex * 4);
                 pageController.OnSubTopicSelected += EnterSubTopic;
                 subTopicPageControllers.Add(pageController);
@@ -865,14 +864,13 @@ namespace ELSALIA.GallerySystem
             switch (navigationMode)
             {
                 case GalleryNavigationMode.DirectToMedia:
+                // KeepBoothThumbnail builds no SubTopic pages, so its cover opens the media grid.
+                case GalleryNavigationMode.KeepBoothThumbnail:
                     ShowGridMode();
                     ShowGalleryPage(currentGalleryPageIndex);
                     break;
 
                 case GalleryNavigationMode.SubTopicSelection:
-                // KeepBoothThumbnail opens the SubTopic selection when clicked, but no SubTopic
-                // pages are built in that mode, so the selection shows no pages.
-                case GalleryNavigationMode.KeepBoothThumbnail:
                     ShowSubTopicSelectionMode();
                     break;
             }
