@@ -364,6 +364,10 @@ namespace ELSALIA.DivinationSystem
 
             // 初始化狀態
             CurrentState = DivinationGameState.Idle;
+            // The field starts as Idle, so the setter runs no enter handler: Idle's reset (blocks
+            // at their idle pose, no leftover UI) is done here, without pausing the robot guide.
+            ResetGame();
+            HideResultCountUI();
         }
 
         // ==================== Input Handling ====================
