@@ -19,8 +19,6 @@ namespace Game.Tests
             Play.Frames(1);
         }
 
-        private static string TextOf(string name) => GameObject.Find(name).GetComponent<Text>().text;
-
         private static string SpriteOf(string name) => GameObject.Find(name).GetComponent<Image>().sprite.name;
 
         /// <summary>The thumbnails of the page shown in the named grid (the others are scaled to zero).</summary>
@@ -56,7 +54,7 @@ namespace Game.Tests
             Assert.False(Play.Shown("GalleryVideo"));
             Assert.False(Play.Shown("GallerySubTopicGrid"));
             Assert.Equal(new[] { "Morning Market", "Temple Square", "Railway Station", "Harbour" }, Titles("Gallery2Grid"));
-            Assert.Equal("Old Streets", TextOf("Gallery2MediaTitle"));
+            Assert.Equal("Old Streets", Play.TextOf("Gallery2MediaTitle"));
 
             GoTo(scene, "PlatformManager");
             Assert.Null(GalleryManager.Instance.CurrentBooth);
@@ -82,7 +80,7 @@ namespace Game.Tests
         {
             InBooth("GalleryBooth");
             Play.Click("GallerySubTopicCard1");
-            Assert.Equal("Old Streets", TextOf("GalleryMediaTitle"));
+            Assert.Equal("Old Streets", Play.TextOf("GalleryMediaTitle"));
             Assert.Equal(new[] { "Morning Market", "Temple Square", "Railway Station", "Harbour" }, Titles("GalleryGrid"));
             Assert.Equal("Gallery/Photos/Market", Thumbnails("GalleryGrid")[0].thumbnailImage.sprite.name);
 
@@ -92,7 +90,7 @@ namespace Game.Tests
             Assert.Equal("Morning Market", Titles("GalleryGrid")[0]);
             Play.Click("GalleryPreviousPageButton");
             Thumbnails("GalleryGrid")[0].selectButton.onClick.Invoke();
-            Assert.Equal("Stone Bridge", TextOf("GalleryMediaTitle"));
+            Assert.Equal("Stone Bridge", Play.TextOf("GalleryMediaTitle"));
 
             Play.Click("GalleryReturnButton");
             Assert.Equal(new[] { "Stone Bridge" }, Titles("GalleryGrid"));
@@ -134,8 +132,8 @@ namespace Game.Tests
             Play.Click("GallerySubTopicCard2");
             Thumbnails("GalleryGrid")[0].selectButton.onClick.Invoke();
             Assert.Equal("Cinema", SpriteOf("GalleryPhoto"));
-            Assert.Equal("Old Cinema", TextOf("GalleryMediaTitle"));
-            Assert.Equal("Posters at the cinema door.", TextOf("GalleryMediaDescription"));
+            Assert.Equal("Old Cinema", Play.TextOf("GalleryMediaTitle"));
+            Assert.Equal("Posters at the cinema door.", Play.TextOf("GalleryMediaDescription"));
 
             Play.Click("GalleryNextPhotoButton");
             Assert.True(Play.Shown("GalleryVideo"));
@@ -158,9 +156,9 @@ namespace Game.Tests
             Play.Frames(2);
             Assert.IsType<NormalState>(scene.Player.CurrentState);
             Play.Click("GalleryNextPhotoButton");
-            Assert.Equal("Morning Market", TextOf("GalleryMediaTitle"));
+            Assert.Equal("Morning Market", Play.TextOf("GalleryMediaTitle"));
             Play.Click("GalleryPreviousPhotoButton");
-            Assert.Equal("Square in 360°", TextOf("GalleryMediaTitle"));
+            Assert.Equal("Square in 360°", Play.TextOf("GalleryMediaTitle"));
         }
 
         [Fact]
@@ -174,12 +172,12 @@ namespace Game.Tests
             Play.Click("PauseChineseButton");
             Play.Click("ResumeButton");
 
-            Assert.Equal("城市記憶", TextOf("GalleryBoothTitle"));
-            Assert.Equal("早市", TextOf("GalleryMediaTitle"));
-            Assert.Equal("清晨的菜市場。", TextOf("GalleryMediaDescription"));
-            Assert.Equal("城市影像", TextOf("Gallery2BoothTitle"));
+            Assert.Equal("城市記憶", Play.TextOf("GalleryBoothTitle"));
+            Assert.Equal("早市", Play.TextOf("GalleryMediaTitle"));
+            Assert.Equal("清晨的菜市場。", Play.TextOf("GalleryMediaDescription"));
+            Assert.Equal("城市影像", Play.TextOf("Gallery2BoothTitle"));
             Play.Click("GalleryReturnButton");
-            Assert.Equal("老街", TextOf("GalleryMediaTitle"));
+            Assert.Equal("老街", Play.TextOf("GalleryMediaTitle"));
             Assert.Equal("早市", Titles("GalleryGrid")[0]);
             Play.Click("GalleryReturnButton");
             Assert.Equal("影像", GameObject.Find("GallerySubTopicCard2").GetComponentInChildren<Text>().text);

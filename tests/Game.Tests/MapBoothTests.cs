@@ -11,8 +11,6 @@ namespace Game.Tests
 {
     public class MapBoothTests
     {
-        private static string TextOf(string name) => GameObject.Find(name).GetComponent<Text>().text;
-
         private static float Scrolled(string view, bool vertical = false)
         {
             ScrollRect scroll = GameObject.Find(view).GetComponent<ScrollRect>();
@@ -105,7 +103,7 @@ namespace Game.Tests
             Play.SceneInNormalPlay();
             Play.Click("MapBooth2Gallery1OpenButton");
             Play.Frames(1);
-            Assert.Equal("Temples", TextOf("MapBooth2Gallery1Title"));
+            Assert.Equal("Temples", Play.TextOf("MapBooth2Gallery1Title"));
             Transform content = GameObject.Find("MapBooth2Gallery1Content").transform;
             Assert.Equal(new[] { "MapPhotoCard(Clone)", "MapPhotoCard(Clone)", "MapVideoCard(Clone)" },
                 Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).name));
@@ -248,23 +246,23 @@ namespace Game.Tests
         public void MiniGalleryShowsOneItemAtATimeWithArrowsHiddenAtTheEnds()
         {
             Play.SceneInNormalPlay();
-            Assert.Equal("Temples", TextOf("MapMiniGalleryTitle"));
-            Assert.Equal("Temple Gate", TextOf("MapMiniGalleryPhotoTitle"));
+            Assert.Equal("Temples", Play.TextOf("MapMiniGalleryTitle"));
+            Assert.Equal("Temple Gate", Play.TextOf("MapMiniGalleryPhotoTitle"));
             Assert.False(Play.Shown("MapMiniGalleryPreviousButton"));
             Assert.False(Play.Shown("MapMiniGalleryVideo"));
 
             Play.Click("MapMiniGalleryNextButton");
-            Assert.Equal("Main Hall", TextOf("MapMiniGalleryPhotoTitle"));
+            Assert.Equal("Main Hall", Play.TextOf("MapMiniGalleryPhotoTitle"));
             Play.Click("MapMiniGalleryNextButton");
             Assert.False(Play.Shown("MapMiniGalleryPhoto"));
-            Assert.Equal("Temple Festival", TextOf("MapMiniGalleryVideoTitle"));
+            Assert.Equal("Temple Festival", Play.TextOf("MapMiniGalleryVideoTitle"));
             Assert.False(Play.Shown("MapMiniGalleryNextButton"));
 
             var gallery = GameObject.Find("MapMiniGallery").GetComponent<MiniGallery>();
             gallery.OnDebugToTheNextPhotoMediaPage();
             Assert.Equal("MapFestival", gallery.currentMediaItemBaseSO.name);
             Play.Click("MapMiniGalleryPreviousButton");
-            Assert.Equal("Main Hall", TextOf("MapMiniGalleryPhotoTitle"));
+            Assert.Equal("Main Hall", Play.TextOf("MapMiniGalleryPhotoTitle"));
             Assert.True(Play.Shown("MapMiniGalleryNextButton"));
 
             gallery.subTopic = null;

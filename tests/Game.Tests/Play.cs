@@ -74,6 +74,9 @@ namespace Game.Tests
         /// <summary>The warnings logged, in order.</summary>
         public static List<string> Warnings() => Logs.FindAll(l => l.Type == LogType.Warning).ConvertAll(l => l.Message);
 
+        /// <summary>The text of the uGUI Text on the named object.</summary>
+        public static string TextOf(string name) => GameObject.Find(name).GetComponent<Text>().text;
+
         public static bool Shown(string name)
         {
             GameObject go = GameObject.Find(name);

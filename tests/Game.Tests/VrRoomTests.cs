@@ -15,8 +15,6 @@ namespace Game.Tests
         private const string Harbour = "https://www.youtube.com/watch?v=ElsaliaHb36";
         private const string Parade = "https://www.youtube.com/watch?v=ElsaliaPara";
 
-        private static string TextOf(string name) => GameObject.Find(name).GetComponent<Text>().text;
-
         /// <summary>The Nth (from 0) button of that name, hidden ones included.</summary>
         private static Button ButtonIn(string root, string name, int nth = 0)
         {
@@ -43,7 +41,7 @@ namespace Game.Tests
             Assert.True(Play.Shown("RoomVideosGallery"));
             Assert.False(Play.Shown("RoomVideosThumbnail"));
             Assert.False(Play.Shown("RoomPauseHolder"));
-            Assert.Equal("Harbour in 360°", TextOf("RoomVideoTitle"));
+            Assert.Equal("Harbour in 360°", Play.TextOf("RoomVideoTitle"));
             Assert.Equal(Square, scene.Player.youtubePlayer.youtubeUrl);
 
             Play.Frames(1);
@@ -87,7 +85,7 @@ namespace Game.Tests
             GameEventManager.AddListener(GameEvent.PlayVideo2D, d => played2D = d.Get<string>(0));
             var spot = GameObject.Find("RoomMapHarbour360Button").GetComponent<Image>();
             Play.Click("RoomMapHarbour360Button");
-            Assert.Equal("Harbour in 360°", TextOf("RoomMapPreviewTitle"));
+            Assert.Equal("Harbour in 360°", Play.TextOf("RoomMapPreviewTitle"));
             Assert.Equal(Color.grey, spot.color);
             Assert.False(Play.Shown("RoomMapSpots"));
 
@@ -129,10 +127,10 @@ namespace Game.Tests
 
             I2.Loc.LocalizationManager.CurrentLanguage = "Chinese";
             GameEventManager.Invoke(GameEvent.LanguageSelected);
-            Assert.Equal("遊行", TextOf("RoomMapPreviewTitle"));
+            Assert.Equal("遊行", Play.TextOf("RoomMapPreviewTitle"));
 
             GameObject.Find("RoomMap").GetComponent<VrRoom_MapGalleryController>().OnMapButtonClick(null);
-            Assert.Equal("", TextOf("RoomMapPreviewTitle"));
+            Assert.Equal("", Play.TextOf("RoomMapPreviewTitle"));
             Play.Click("RoomMapPlayButton");
             Assert.True(Play.Shown("RoomMapPreviewPicture"));
             Assert.False(Play.Shown("RoomMapLoading"));
