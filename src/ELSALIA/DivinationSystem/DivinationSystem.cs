@@ -1293,7 +1293,7 @@ namespace ELSALIA.DivinationSystem
             // The score is averaged per round, so the same thresholds serve one round or three.
             // With three rounds of 3+3+2 = 8, the average is 2.67, which gives ZhongJi. Only all
             // ShengJiao reaches an average of 3 and DaJi.
-            float average = (float)score / (float)TotalRounds;
+            float average = (float)score / TotalRounds;
             if (average >= 3f)
                 return FinalResult.DaJi;
             else if (average >= 2f)
