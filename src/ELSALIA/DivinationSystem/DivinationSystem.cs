@@ -1117,10 +1117,9 @@ namespace ELSALIA.DivinationSystem
             }
 
             // 等待然後判斷結果（CalculateJiaoResult 內部已經包含完整的檢查邏輯，會等待直到兩個筊都停穩）
-            var finalResult = await CalculateJiaoResult();
+            roundResult = await CalculateJiaoResult();
             
             // 記錄結果
-            roundResult = finalResult;
             results.Add(roundResult);
             // The round counts as done only after its result is stored. CheckRoundComplete
             // compares currentRound with TotalRounds to choose between the next throw and the
@@ -1163,16 +1162,10 @@ namespace ELSALIA.DivinationSystem
         /// </summary>
         private async UniTask WaitForControllerButtonPress()
         {
-            bool buttonPressed = false;
-            
             // 顯示每回合結果UI
             ShowRoundResultUI();
 
-            await UniTask.WaitUntil(() =>
-            {
-                buttonPressed = CheckButtonPressed();
-                return buttonPressed;
-            });
+            await UniTask.WaitUntil(() => CheckButtonPressed());
 
             if (debugMode)
             {
