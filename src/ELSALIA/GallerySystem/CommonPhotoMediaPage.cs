@@ -104,7 +104,7 @@ namespace ELSALIA.GallerySystem
             }
         }
 
-        private void OnLanguageSelected(GameEventData a)
+        private void OnLanguageSelected(GameEventData data)
         {
             RefreshLocalizedText();
         }

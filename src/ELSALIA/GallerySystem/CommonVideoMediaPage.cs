@@ -129,7 +129,7 @@ namespace ELSALIA.GallerySystem
             }
         }
 
-        private void OnLanguageSelected(GameEventData a)
+        private void OnLanguageSelected(GameEventData data)
         {
             RefreshLocalizedText();
         }
@@ -200,7 +200,7 @@ namespace ELSALIA.GallerySystem
             Set2DPlaybackUIState(false);
         }
 
-        private void OnVideoEnded(GameEventData a)
+        private void OnVideoEnded(GameEventData data)
         {
             if (mediaType != CommonVideoMediaType.Video2D)
             {
@@ -214,7 +214,7 @@ namespace ELSALIA.GallerySystem
         /// Any StopVideo2D, including one from another page, resets this page, so only one 2D page
         /// shows as playing.
         /// </summary>
-        private void OnStopVideo2DEvent(GameEventData a)
+        private void OnStopVideo2DEvent(GameEventData data)
         {
             if (mediaType != CommonVideoMediaType.Video2D)
             {
