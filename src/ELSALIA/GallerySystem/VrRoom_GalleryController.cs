@@ -209,14 +209,14 @@ namespace ELSALIA.GallerySystem
                 }
                 // Only the current page is shown; every other page is explicitly switched off in
                 // the same mode.
-                var check = binding.page == currentPage;
+                var isCurrentPage = binding.page == currentPage;
                 if (currentState == ControllerState.GalleryState)
                 {
-                    binding.page.SetGalleryModeActive(check);
+                    binding.page.SetGalleryModeActive(isCurrentPage);
                 }
                 else
                 {
-                    binding.page.SetThumbnailModeActive(check);
+                    binding.page.SetThumbnailModeActive(isCurrentPage);
                 }
             }
         }
