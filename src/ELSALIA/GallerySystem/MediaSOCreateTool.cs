@@ -230,9 +230,7 @@ namespace ELSALIA.GallerySystem
             }
 
             // 完整輸出路徑
-            string outputPath = Path.Combine(outputDirectory, newFileName + ".asset").Replace('\\', '/');
-
-            return outputPath;
+            return Path.Combine(outputDirectory, newFileName + ".asset").Replace('\\', '/');
         }
 
         /// <summary>
