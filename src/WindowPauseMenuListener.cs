@@ -201,12 +201,12 @@ public class WindowPauseMenuListener : MonoBehaviour
         Application.Quit();
     }
 
-    private void OnOpenWindowPauseMenu(GameEventData a)
+    private void OnOpenWindowPauseMenu(GameEventData _)
     {
         SetVisible(true);
     }
 
-    private void OnCloseWindowPauseMenu(GameEventData a)
+    private void OnCloseWindowPauseMenu(GameEventData _)
     {
         SetVisible(false);
     }
