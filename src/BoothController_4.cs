@@ -185,13 +185,13 @@ public class BoothController_4 : MonoBehaviour, IVrMapBoothController
         float offset = contentHeight * (1f - pivot.y);
 
         // 計算 target.localPosition.y 到頂部的距離
-        float targetDistanceFromBottom = offset - target.localPosition.y;
+        float targetDistanceFromTop = offset - target.localPosition.y;
 
         // 計算讓目標物件「置中」所需的頂部距離
-        float targetCenterDistanceFromBottom = targetDistanceFromBottom - viewportHeight / 2;
+        float targetCenterDistanceFromTop = targetDistanceFromTop - viewportHeight / 2;
 
         // 轉換為 normalized value（0→底部, 1→頂部）
-        float normalized = 1f - (targetCenterDistanceFromBottom / scrollableHeight);
+        float normalized = 1f - (targetCenterDistanceFromTop / scrollableHeight);
 
         // 安全限制範圍
         normalized = Mathf.Clamp01(normalized);
