@@ -62,7 +62,6 @@ public class BoothController_8 : MonoBehaviour, IVrMapBoothController
         // An assigned SO wins over the URL field; when the SO is assigned but its URL is blank the
         // fallback is not used and nothing plays.
         string videoUrl = dayVideoSO != null ? dayVideoSO.YoutubeURL : dayVideoUrl;
-        YouTubeVideoSO videoSO = dayVideoSO;
 
         if (string.IsNullOrWhiteSpace(videoUrl))
         {
@@ -76,7 +75,7 @@ public class BoothController_8 : MonoBehaviour, IVrMapBoothController
         }
 
         // The SO passed along may be null when only the fallback URL is set.
-        GameEventManager.Invoke(GameEvent.PlayVideo360, new GameEventData(videoUrl, videoSO));
+        GameEventManager.Invoke(GameEvent.PlayVideo360, new GameEventData(videoUrl, dayVideoSO));
     }
 
     /// <summary>
@@ -86,7 +85,6 @@ public class BoothController_8 : MonoBehaviour, IVrMapBoothController
     {
         NotifyInteracted();
         string videoUrl = nightVideoSO != null ? nightVideoSO.YoutubeURL : nightVideoUrl;
-        YouTubeVideoSO videoSO = nightVideoSO;
 
         if (string.IsNullOrWhiteSpace(videoUrl))
         {
@@ -99,7 +97,7 @@ public class BoothController_8 : MonoBehaviour, IVrMapBoothController
             Debug.Log($"[BoothController_8] Playing Night 360 video: {videoUrl}");
         }
 
-        GameEventManager.Invoke(GameEvent.PlayVideo360, new GameEventData(videoUrl, videoSO));
+        GameEventManager.Invoke(GameEvent.PlayVideo360, new GameEventData(videoUrl, nightVideoSO));
     }
 
     /// <summary>
