@@ -40,8 +40,7 @@ public class GalleryPageController : MonoBehaviour
     {
         for (int i = 0; i < mediaItems.Length; i++)
         {
-            PhotoThumbnailUI thumbnailObj = Instantiate(photoThumbnailPrefab, thumbnailContainer);
-            PhotoThumbnailUI photoThumbnailUI = thumbnailObj.GetComponent<PhotoThumbnailUI>();
+            PhotoThumbnailUI photoThumbnailUI = Instantiate(photoThumbnailPrefab, thumbnailContainer);
             photoThumbnailUI.Initialize(mediaItems[i]);
             photoThumbnailUI.OnSelectButtonClick += OnThumbnailSelectButtonClick;
             thumbnailUIList.Add(photoThumbnailUI);
