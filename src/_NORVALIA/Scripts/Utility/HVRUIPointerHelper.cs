@@ -343,8 +343,7 @@ namespace _NORVALIA.Scripts.Utility
                 pointer.PointerEventData.pointerCurrentRaycast = raycast;
 
                 // Update pointer event screen position
-                var screenPosition = (Vector2)pointer.Camera.WorldToScreenPoint(raycast.worldPosition);
-                pointer.PointerEventData.position = screenPosition;
+                pointer.PointerEventData.position = pointer.Camera.WorldToScreenPoint(raycast.worldPosition);
 
                 if (debugMode)
                 {
