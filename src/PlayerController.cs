@@ -1590,13 +1590,13 @@ public class PlayerController : MonoBehaviour
             return;
         }
 
-        var hand = HVRInputSystemController.InputActions;
-        if (hand == null)
+        var inputActions = HVRInputSystemController.InputActions;
+        if (inputActions == null)
         {
             return;
         }
 
-        InputActionMap hmdMap = hand.HMD.Get();
+        InputActionMap hmdMap = inputActions.HMD.Get();
         // The prior enabled state is stored even when the map is already off, so restore puts it
         // back exactly as it was.
         wasHvrHmdActionMapEnabledBeforeLock = hmdMap.enabled;
@@ -1619,10 +1619,10 @@ public class PlayerController : MonoBehaviour
             return;
         }
 
-        var hand = HVRInputSystemController.InputActions;
-        if (hand != null)
+        var inputActions = HVRInputSystemController.InputActions;
+        if (inputActions != null)
         {
-            InputActionMap hmdMap = hand.HMD.Get();
+            InputActionMap hmdMap = inputActions.HMD.Get();
             if (wasHvrHmdActionMapEnabledBeforeLock)
             {
                 hmdMap.Enable();
