@@ -601,7 +601,7 @@ public class HISPlayerMultiStreamController : HISPlayerManager
     {
         return playerIndex == PLAYER_INDEX_SHARED
             ? GetStreamContentType(playerIndex)
-            : playerIndex == PLAYER_INDEX_SHARED;
+            : false;
     }
 
     private void SetStreamContentType(int playerIndex, bool is360)
