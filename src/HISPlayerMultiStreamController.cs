@@ -599,9 +599,7 @@ public class HISPlayerMultiStreamController : HISPlayerManager
     /// </summary>
     private bool ShouldDispatchAs360(int playerIndex)
     {
-        return playerIndex == PLAYER_INDEX_SHARED
-            ? GetStreamContentType(playerIndex)
-            : false;
+        return playerIndex == PLAYER_INDEX_SHARED && GetStreamContentType(playerIndex);
     }
 
     private void SetStreamContentType(int playerIndex, bool is360)
