@@ -16,8 +16,6 @@ namespace Game.Tests
 
         private static Transform Jiao(int i) => GameObject.Find("DivinationJiao" + i).transform;
 
-        private static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
-
         private static void Press(MainScene scene)
         {
             scene.WindowsInput.QueueButton("Interact");
@@ -66,7 +64,7 @@ namespace Game.Tests
             StepUntil(() => System.CurrentState == State.RecordingResult, 5.5f);
             string term = ExpectedRound();
             StepUntil(() => Play.Shown("DivinationRoundResult"), 2.5f);
-            Assert.Equal(LocalizationManager.GetTranslation("Divination/" + term + "Result"), Text("DivinationRoundResultText"));
+            Assert.Equal(LocalizationManager.GetTranslation("Divination/" + term + "Result"), Play.TextOf("DivinationRoundResultText"));
             return term;
         }
 
@@ -90,7 +88,7 @@ namespace Game.Tests
             Play.Seconds(3.1f);
             Assert.True(Vector3.Distance(GameObject.Find("DivinationSpot").transform.position, scene.WindowsRig.transform.position) < 0.01f);
             Assert.True(Play.Shown("DivinationIntro"));
-            Assert.Equal("0", Text("DivinationShengJiaoCount"));
+            Assert.Equal("0", Play.TextOf("DivinationShengJiaoCount"));
             Assert.Equal(0f, GameObject.Find("FadeCanvas").GetComponent<CanvasGroup>().alpha);
             Assert.False(scene.WindowsRig.GetComponent<WindowsPlayerController>().movementEnabled);
         }
@@ -140,9 +138,9 @@ namespace Game.Tests
                 score += term == "ShengJiao" ? 3 : term == "XiaoJiao" ? 2 : 1;
 
                 StepUntil(() => Play.Shown("DivinationRoundResult"), 2.5f);
-                Assert.Equal(LocalizationManager.GetTranslation("Divination/" + term + "Result"), Text("DivinationRoundResultText"));
-                int counted = int.Parse(Text("DivinationShengJiaoCount")) + int.Parse(Text("DivinationXiaoJiaoCount")) +
-                              int.Parse(Text("DivinationYinJiaoCount"));
+                Assert.Equal(LocalizationManager.GetTranslation("Divination/" + term + "Result"), Play.TextOf("DivinationRoundResultText"));
+                int counted = int.Parse(Play.TextOf("DivinationShengJiaoCount")) + int.Parse(Play.TextOf("DivinationXiaoJiaoCount")) +
+                              int.Parse(Play.TextOf("DivinationYinJiaoCount"));
                 Assert.Equal(round, counted);
                 Press(scene);
                 Play.Seconds(0.6f);
@@ -151,8 +149,8 @@ namespace Game.Tests
             Assert.True(Play.Shown("DivinationResult"));
             string fortune = score >= 9 ? "DaJi" : score >= 6 ? "ZhongJi" : "XiaoJi";
             Assert.Equal(LocalizationManager.GetTranslation("Divination/" + fortune).Replace("{[Score]}", score.ToString()),
-                Text("DivinationResultText"));
-            Assert.Equal(LocalizationManager.GetTranslation(term).TrimEnd(':').Trim(), Text("DivinationLastRoundName"));
+                Play.TextOf("DivinationResultText"));
+            Assert.Equal(LocalizationManager.GetTranslation(term).TrimEnd(':').Trim(), Play.TextOf("DivinationLastRoundName"));
             Assert.False(GameObject.Find("DivinationExitButton").GetComponent<Button>().interactable);
             Play.Seconds(2f);
             Assert.True(GameObject.Find("DivinationExitButton").GetComponent<Button>().interactable);
@@ -194,7 +192,7 @@ namespace Game.Tests
             Assert.True(Jiao(1).position.y < -10f, "the block fell through where the floor was");
             string term = ExpectedRound();
             StepUntil(() => Play.Shown("DivinationRoundResult"), 2.5f);
-            Assert.Equal(LocalizationManager.GetTranslation("Divination/" + term + "Result"), Text("DivinationRoundResultText"));
+            Assert.Equal(LocalizationManager.GetTranslation("Divination/" + term + "Result"), Play.TextOf("DivinationRoundResultText"));
         }
 
         [Fact]
@@ -210,7 +208,7 @@ namespace Game.Tests
             Assert.True(Play.Shown("DivinationIntro"));
             Assert.False(Play.Shown("DivinationResult"));
             Assert.All(new[] { "DivinationShengJiaoCount", "DivinationXiaoJiaoCount", "DivinationYinJiaoCount" },
-                count => Assert.Equal("0", Text(count)));
+                count => Assert.Equal("0", Play.TextOf(count)));
 
             ThrowRound(scene);
             Press(scene);

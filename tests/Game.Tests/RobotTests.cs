@@ -2,7 +2,6 @@ using ELSALIA.DivinationSystem;
 using ELSALIA.RobotGuideSystem;
 using Example;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using State = ELSALIA.RobotGuideSystem.RobotGuideSystem.RobotGuideState;
 
@@ -14,7 +13,7 @@ namespace Game.Tests
 
         private static Vector3 RobotPosition => Robot.transform.position;
 
-        private static string Said => GameObject.Find("RobotDialogueText").GetComponent<Text>().text;
+        private static string Said => Play.TextOf("RobotDialogueText");
 
         /// <summary>Puts the player rig at a point, as the example's goto does, and lets triggers fire.</summary>
         private static void Put(MainScene scene, Vector3 position)

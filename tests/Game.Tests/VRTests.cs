@@ -93,7 +93,7 @@ namespace Game.Tests
 
             Play.Click("VRPauseChineseButton");
             Assert.Equal("Chinese", LocalizationManager.CurrentLanguage);
-            Assert.Equal("暫停", GameObject.Find("VRPauseTitle").GetComponent<Text>().text);
+            Assert.Equal("暫停", Play.TextOf("VRPauseTitle"));
         }
 
         [Fact]

@@ -126,7 +126,7 @@ namespace Game.Tests
             GameObject.Find("SensitivitySlider").GetComponent<Slider>().value = 1f;
             Play.Click("PauseChineseButton");
             Assert.Equal("Chinese", LocalizationManager.CurrentLanguage);
-            Assert.Equal("暫停", GameObject.Find("PauseTitle").GetComponent<Text>().text);
+            Assert.Equal("暫停", Play.TextOf("PauseTitle"));
 
             Play.Click("ResumeButton");
             Look(scene, 1f);
